@@ -1,0 +1,19 @@
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in and the game keep static state, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Test helpers: a fresh scene, and stepping its frames.</summary>
+public static class Scene
+{
+    public static void Reset()
+    {
+        Engine.Reset();
+    }
+
+    public static void Step(int frames = 1, float deltaTime = 1f / 30f)
+    {
+        for (int i = 0; i < frames; i++) Engine.Step(deltaTime);
+    }
+}
