@@ -1,0 +1,7 @@
+/// <summary>
+/// An event that EventManager hands to the listeners registered under its name.
+/// </summary>
+public interface IEvent
+{
+    string Name();
+}
