@@ -23,6 +23,7 @@ namespace UnityEngine
             }
         }
 
+        public float fov { get { return fieldOfView; } set { fieldOfView = value; } }
         public bool isOrthoGraphic { get { return orthographic; } set { orthographic = value; } }
         public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
         public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }

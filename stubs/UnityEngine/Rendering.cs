@@ -60,6 +60,7 @@ namespace UnityEngine
     public class Shader : Object
     {
         static readonly Dictionary<string, float> globals = new Dictionary<string, float>();
+        public static int globalMaximumLOD = int.MaxValue;
         public static Shader Find(string name) { return new Shader { name = name }; }
         public static void SetGlobalFloat(string propertyName, float value) { globals[propertyName] = value; }
     }
@@ -155,6 +156,11 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
+    public static class QualitySettings
+    {
+        public static int masterTextureLimit;
+    }
+
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
@@ -179,6 +185,7 @@ namespace UnityEngine
     {
         bool playing = true;
         public float startDelay;
+        public Color startColor = Color.white;
         public float duration = 1f;
         public bool loop;
         public bool enableEmission = true;

@@ -112,6 +112,7 @@ namespace UnityEngine
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
+        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
         public void Translate(Vector3 translation, Space relativeTo)
         {
             position += relativeTo == Space.World ? translation : TransformDirection(translation);
@@ -138,6 +139,10 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
+
+        /// <summary>Turns about an axis through the transform's own position.</summary>
+        public void RotateAround(Vector3 axis, float angle) { RotateAround(position, axis, angle); }
+        public void RotateAroundLocal(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
 
         public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
         public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }

@@ -7,9 +7,12 @@ using Xunit;
 /// <summary>Test helpers: a fresh scene, and stepping its frames.</summary>
 public static class Scene
 {
+    static readonly string dataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid());
+
     public static void Reset()
     {
         Engine.Reset();
+        Application.persistentDataPath = dataPath;
     }
 
     public static void Step(int frames = 1, float deltaTime = 1f / 30f)
