@@ -78,7 +78,7 @@ public class LocationService : MonoBehaviour {
             }
             // Holds the send until the play state is at least Play, which relies on the enum's
             // order.
-            while (ApplicationState.instance.playState < PlayState.Play)
+            while (ApplicationState.instance.playState < ApplicationState.PlayState.Play)
                 yield return null;
             SendLocationUpdate();
 
