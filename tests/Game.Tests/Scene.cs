@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -7,12 +9,17 @@ using Xunit;
 /// <summary>Test helpers: a fresh scene, and stepping its frames.</summary>
 public static class Scene
 {
-    static readonly string dataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + System.Guid.NewGuid());
+    static readonly string dataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + Guid.NewGuid());
 
+    /// <summary>Empties the scene and forgets the game's singletons, as a new start of the program would.</summary>
     public static void Reset()
     {
         Engine.Reset();
         Application.persistentDataPath = dataPath;
+        foreach (Type type in typeof(GOMessageHandler).Assembly.GetTypes())
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                if ((field.Name == "instance" || field.Name == "s_instance" || field.Name == "cfg") && field.FieldType == type)
+                    field.SetValue(null, null);
     }
 
     public static void Step(int frames = 1, float deltaTime = 1f / 30f)
