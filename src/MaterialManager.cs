@@ -41,7 +41,7 @@ public class MaterialManager : MonoBehaviour
 		}
 
 		Material mat = ResourceSystem.Load(materialName) as Material;
-		string name = mat.name;
+		string name = materialName;
 		materials[name] = mat;
         // Offset from 2001, just past Unity's Geometry queue (2000): renderQueue 2 gives 2003.
         materials[name].renderQueue = 2001 + renderQueue;
