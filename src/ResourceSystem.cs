@@ -112,7 +112,7 @@ public class ResourceSystem : MonoBehaviour
 			if (AssetBundleManager.Instance ().IsBundleLoaded (bundleName) == false)
 			{
 				// If no bundle is loaded, load it
-				yield return StartCoroutine (AssetBundleManager.Instance ().LoadAssetBundleInternal (bundleName));
+				yield return StartCoroutine (AssetBundleManager.Instance ().LoadAssetBundleInternal (bundleName + "," + version));
 			}
 			// Version 0 accepts whichever version is loaded. Any other version must match exactly.
 			if((version == 0 && AssetBundleManager.Instance ().IsBundleLoaded (bundleName))
