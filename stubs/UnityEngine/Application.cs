@@ -12,8 +12,14 @@ namespace UnityEngine
 
     public static class Application
     {
-        /// <summary>Where the game keeps its files; the start points it at its data folder.</summary>
-        public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "game-data");
+        static string dataPath = Path.Combine(Path.GetTempPath(), "game-data");
+
+        /// <summary>Where the game keeps its files, made when asked for; the start points it at its data folder.</summary>
+        public static string persistentDataPath
+        {
+            get { Directory.CreateDirectory(dataPath); return dataPath; }
+            set { dataPath = value; }
+        }
         public static RuntimePlatform platform = RuntimePlatform.LinuxPlayer;
         public static bool genuine { get { return true; } }
         public static bool genuineCheckAvailable { get { return false; } }

@@ -50,6 +50,7 @@ namespace UnityEngine
                 else if (v is IList list && v.GetType().IsGenericType) v = Activator.CreateInstance(v.GetType(), list);
                 f.SetValue(copy, v);
             }
+            if (this is Behaviour b) ((Behaviour)copy).enabledFlag = b.enabledFlag;
             return copy;
         }
 
@@ -76,7 +77,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        bool enabledFlag = true;
+        internal bool enabledFlag = true;
         internal bool awoken, enabledCalled, started;
 
         public bool enabled

@@ -134,8 +134,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        bool enabledFlag = true;
-        public bool enabled { get { return enabledFlag; } set { enabledFlag = value; } }
+        public bool enabled = true;
         public Material sharedMaterial;
         public bool castShadows = true, receiveShadows = true;
         bool ownMaterial;
@@ -151,7 +150,7 @@ namespace UnityEngine
             set { sharedMaterial = value; ownMaterial = true; }
         }
 
-        public bool isVisible { get { return enabledFlag && gameObject.activeInHierarchy; } }
+        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
     }
 
     public class MeshRenderer : Renderer { }
