@@ -7,20 +7,21 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float timeScale = 1f;
         public static int frameCount { get; private set; }
-        /// <summary>Unscaled seconds since the start, as the frame loop has counted them.</summary>
-        public static float realtimeSinceStartup { get; private set; }
+        static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+
+        /// <summary>Real seconds since the start, running on within a frame too.</summary>
+        public static float realtimeSinceStartup { get { return (float)clock.Elapsed.TotalSeconds; } }
 
         internal static void Advance(float realDelta)
         {
             deltaTime = realDelta * timeScale;
             time += deltaTime;
-            realtimeSinceStartup += realDelta;
             frameCount++;
         }
 
         internal static void Reset()
         {
-            time = deltaTime = realtimeSinceStartup = 0f;
+            time = deltaTime = 0f;
             timeScale = 1f;
             frameCount = 0;
         }

@@ -1,4 +1,4 @@
-// Stand-ins for Unity's WWW (an HTTP GET, or a file:// read, on a background thread), AssetBundle and Caching.
+// Stand-ins for Unity's WWW (an HTTP GET, or a file:// read, done in the background), AssetBundle and Caching.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -26,19 +26,20 @@ namespace UnityEngine
         {
             this.url = url;
             cacheVersion = version;
-            task = Task.Run(Fetch);
+            task = Fetch();
         }
 
-        void Fetch()
+        async Task Fetch()
         {
+            await Task.Yield();
             try
             {
                 string cached = cacheVersion >= 0 ? Caching.PathFor(url, cacheVersion) : null;
-                if (cached != null && File.Exists(cached)) { bytes = File.ReadAllBytes(cached); return; }
-                if (url.StartsWith("file://")) { bytes = File.ReadAllBytes(url.Substring(7)); return; }
-                using (HttpResponseMessage response = http.GetAsync(url).GetAwaiter().GetResult())
+                if (cached != null && File.Exists(cached)) { bytes = await File.ReadAllBytesAsync(cached); return; }
+                if (url.StartsWith("file://")) { bytes = await File.ReadAllBytesAsync(url.Substring(7)); return; }
+                using (HttpResponseMessage response = await http.GetAsync(url))
                 {
-                    bytes = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+                    bytes = await response.Content.ReadAsByteArrayAsync();
                     if (!response.IsSuccessStatusCode) { error = (int)response.StatusCode + " " + response.ReasonPhrase; return; }
                 }
                 if (cached != null)
