@@ -1,0 +1,147 @@
+using System;
+using System.Globalization;
+using UnityEngine;
+
+/// <summary>
+/// The commands of standard input, one a line: what a player does on the device, and "screen",
+/// which prints what the screen shows.
+/// </summary>
+public static class Commands
+{
+    public const string Help =
+        "tap X Y | drag X1 Y1 X2 Y2 | pinch X Y FROM TO | key K | press CONTROL | type FIELD TEXT | gps LAT LNG | screen | quit";
+
+    /// <summary>Runs one command; false when it asks to quit.</summary>
+    public static bool Run(string line)
+    {
+        string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (w.Length == 0)
+        {
+            return true;
+        }
+        try
+        {
+            switch (w[0])
+            {
+                case "tap": Drag(P(w, 1), P(w, 1), 0); break;
+                case "drag": Drag(P(w, 1), P(w, 3), 10); break;
+                case "pinch": Pinch(P(w, 1), F(w[3]), F(w[4])); break;
+                case "key": Input.QueueKey(w[1]); break;
+                case "press": Press(Rest(line, 1)); break;
+                case "type": Type(w[1], Rest(line, 2)); break;
+                case "gps": Input.location.SetPosition(F(w[1]), F(w[2]), 0f, 10f); break;
+                case "screen": Console.Write(Screen()); break;
+                case "quit": return false;
+                default: Console.WriteLine("commands: " + Help); break;
+            }
+        }
+        catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException)
+        {
+            Console.WriteLine("commands: " + Help);
+        }
+        return true;
+    }
+
+    static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+    static Vector2 P(string[] w, int i) { return new Vector2(F(w[i]), F(w[i + 1])); }
+
+    /// <summary>The words from the n-th on, spaces kept (control names hold spaces).</summary>
+    static string Rest(string line, int n)
+    {
+        string rest = line.Trim();
+        for (int i = 0; i < n; i++)
+        {
+            rest = rest.Substring(rest.IndexOf(' ') + 1).TrimStart();
+        }
+        return rest;
+    }
+
+    static Touch T(int finger, Vector2 at, Vector2 delta, TouchPhase phase)
+    {
+        return new Touch { fingerId = finger, position = at, deltaPosition = delta, phase = phase };
+    }
+
+    /// <summary>A finger down at <paramref name="from"/>, moved to <paramref name="to"/> over some frames, and up.</summary>
+    static void Drag(Vector2 from, Vector2 to, int steps)
+    {
+        Input.QueueTouches(T(0, from, Vector2.zero, TouchPhase.Began));
+        Vector2 at = from;
+        for (int i = 1; i <= steps; i++)
+        {
+            Vector2 next = from + (to - from) * ((float)i / steps);
+            Input.QueueTouches(T(0, next, next - at, TouchPhase.Moved));
+            at = next;
+        }
+        Input.QueueTouches(T(0, to, Vector2.zero, TouchPhase.Ended));
+    }
+
+    /// <summary>Two fingers either side of <paramref name="centre"/>, their distance going from one width to another.</summary>
+    static void Pinch(Vector2 centre, float from, float to)
+    {
+        const int steps = 10;
+        Vector2 half = new Vector2(from / 2f, 0f);
+        Input.QueueTouches(T(0, centre - half, Vector2.zero, TouchPhase.Began), T(1, centre + half, Vector2.zero, TouchPhase.Began));
+        for (int i = 1; i <= steps; i++)
+        {
+            Vector2 next = new Vector2((from + (to - from) * i / steps) / 2f, 0f);
+            Input.QueueTouches(T(0, centre - next, half - next, TouchPhase.Moved), T(1, centre + next, next - half, TouchPhase.Moved));
+            half = next;
+        }
+        Input.QueueTouches(T(0, centre - half, Vector2.zero, TouchPhase.Ended), T(1, centre + half, Vector2.zero, TouchPhase.Ended));
+    }
+
+    static T Find<T>(string name) where T : Component
+    {
+        GameObject go = GameObject.Find(name);
+        T found = go == null ? null : go.GetComponent<T>();
+        if (found == null)
+        {
+            Console.WriteLine("no " + typeof(T).Name + " named " + name + " is shown");
+        }
+        return found;
+    }
+
+    static void Press(string name)
+    {
+        AutoSpriteControlBase control = Find<AutoSpriteControlBase>(name);
+        if (control != null && !control.Press())
+        {
+            Console.WriteLine(name + " takes no press now");
+        }
+    }
+
+    static void Type(string name, string text)
+    {
+        UITextField field = Find<UITextField>(name);
+        if (field != null && !field.Type(text))
+        {
+            Console.WriteLine(name + " takes no typing now");
+        }
+    }
+
+    /// <summary>The shown panels, then the texts of the shown labels, buttons and fields.</summary>
+    public static string Screen()
+    {
+        System.Text.StringBuilder text = new System.Text.StringBuilder();
+        foreach (UIPanelBase panel in UnityEngine.Object.FindObjectsOfType(typeof(UIPanelBase)))
+        {
+            text.AppendLine("panel: " + panel.name);
+        }
+        foreach (SpriteRoot element in UnityEngine.Object.FindObjectsOfType(typeof(SpriteRoot)))
+        {
+            Transform parent = element.transform.parent;
+            bool isControlText = element is SpriteText && parent != null && parent.GetComponent<AutoSpriteControlBase>() != null;
+            if (!element.IsShown || isControlText || !(element is SpriteText || element is AutoSpriteControlBase))
+            {
+                continue;
+            }
+            string kind = element is UITextField ? "field" : element is SpriteText ? "label" : element is UIProgressBar ? "bar" : "button";
+            string value = element is UIProgressBar ? ((UIProgressBar)element).Value.ToString("0.00", CultureInfo.InvariantCulture) : element.Text;
+            if (!string.IsNullOrEmpty(value))
+            {
+                text.AppendLine(kind + " " + element.name + ": " + value);
+            }
+        }
+        return text.ToString();
+    }
+}
