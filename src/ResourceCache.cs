@@ -102,7 +102,7 @@ public class ResourceCache
     public static int GetCacheSize()
     {
         DirectoryInfo dir = new DirectoryInfo(dataPath);
-        FileInfo[] filesInDir = dir.GetFiles();
+        FileInfo[] filesInDir = dir.GetFiles("*", SearchOption.AllDirectories);
         long totalSize = 0;
         foreach(FileInfo file in filesInDir)
         {

@@ -1,6 +1,7 @@
 // The stand-in for the game server: the command line. It starts the game server's part
-// (GameServer.cs) on 127.0.0.1, hands each JSON line of standard input to it as an event, and runs
-// until it is stopped (Ctrl+C or SIGTERM).
+// (GameServer.cs) and the map server's and asset host's part (MapServer.cs) on 127.0.0.1, hands each
+// JSON line of standard input to the game server as an event, and runs until it is stopped (Ctrl+C or
+// SIGTERM).
 using System;
 using System.Runtime.InteropServices;
 using System.Text.Json;
@@ -8,12 +9,14 @@ using System.Threading;
 
 public static class Program
 {
-    const string Usage = "usage: Server [--game-port N] [--session FILE]";
+    const string Usage = "usage: Server [--game-port N] [--session FILE] [--map-port N] [--map-data FILE] [--assets DIR]";
 
     public static int Main(string[] args)
     {
         int gamePort = 3327;
         string session = null;
+        int mapPort = 8080;
+        string mapData = null, assets = null;
         for (int i = 0; i < args.Length; i++)
         {
             string option = args[i];
@@ -32,6 +35,9 @@ public static class Program
             {
                 case "--game-port": gamePort = int.Parse(value); break;
                 case "--session": session = value; break;
+                case "--map-port": mapPort = int.Parse(value); break;
+                case "--map-data": mapData = value; break;
+                case "--assets": assets = value; break;
                 default:
                     Console.Error.WriteLine("unknown option " + option);
                     Console.Error.WriteLine(Usage);
@@ -42,6 +48,9 @@ public static class Program
         var game = new GameServer(gamePort, session);
         game.Start();
         Console.Error.WriteLine("game server stand-in: listening on 127.0.0.1:" + game.Port);
+        var map = new MapServer(mapPort, mapData, assets);
+        map.Start();
+        Console.Error.WriteLine("map server stand-in: listening on http://127.0.0.1:" + map.Port + "/ (assets under /assets/)");
 
         var stop = new ManualResetEvent(false);
         Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
@@ -49,6 +58,7 @@ public static class Program
         var input = new Thread(() => ReadInput(game)) { IsBackground = true, Name = "standard input" };
         input.Start();
         stop.WaitOne();
+        map.Stop();
         game.Stop();
         return 0;
     }

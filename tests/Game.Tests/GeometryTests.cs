@@ -1,9 +1,5 @@
-using System;
-using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
+using System.Diagnostics;
 using System.Threading;
-using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -15,9 +11,10 @@ public class GeometryTests
     [Fact]
     public void BuildingFromTheMapServerGivesWallsAndAMesh()
     {
-        using (var server = new MapServer(BuildingFeature()))
+        MapServer server = MapTests.StartMapServer(BuildingFeature());
+        try
         {
-            MapTileGroup group = LoadMap(server.url);
+            MapTileGroup group = LoadMap("http://127.0.0.1:" + server.Port + "/");
 
             Assert.True(CollisionData.DoesLineCollide(MinX - 0.3f, 1.3f, MaxX + 0.3f, 1.3f));
             Assert.False(CollisionData.DoesLineCollide(MinX - 0.3f, MaxZ + 0.4f, MaxX + 0.3f, MaxZ + 0.4f));
@@ -25,14 +22,16 @@ public class GeometryTests
             Assert.NotNull(walls);
             Assert.Equal(16, walls.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
         }
+        finally { server.Stop(); }
     }
 
     [Fact]
     public void PathFinderGoesRoundTheBuilding()
     {
-        using (var server = new MapServer(BuildingFeature()))
+        MapServer server = MapTests.StartMapServer(BuildingFeature());
+        try
         {
-            LoadMap(server.url);
+            LoadMap("http://127.0.0.1:" + server.Port + "/");
 
             Vector3[] path = null;
             PathFinder.FindPath(new Vector3(MinX - 0.4f, 0f, 1.3f), new Vector3(MaxX + 0.4f, 0f, 1.3f), p => path = p);
@@ -47,10 +46,11 @@ public class GeometryTests
                     Assert.False(Collisions.LinesIntersect(path[i].x, path[i].z, path[i + 1].x, path[i + 1].z,
                         square[j].x, square[j].y, square[(j + 1) % 4].x, square[(j + 1) % 4].y));
         }
+        finally { server.Stop(); }
     }
 
-    /// <summary>The scene the map needs, with one tile round origo, stepped until its meshes are combined.</summary>
-    static MapTileGroup LoadMap(string mapServerUrl)
+    /// <summary>The scene the map needs, with one tile round origo, stepped until its meshes are combined (10 s of real time at most).</summary>
+    internal static MapTileGroup LoadMap(string mapServerUrl)
     {
         Scene.Reset();
         new GameObject("Configuration").AddComponent<Configuration>().MapServerURL = mapServerUrl;
@@ -65,7 +65,8 @@ public class GeometryTests
         map.AddComponent<MapPopulator>().numGroups = 0;
         map.AddComponent<Location>().SetLocation(Origo.x, Origo.y);
 
-        for (int i = 0; i < 1000 && MapPopulator.instance.completionPercentage < 100f; i++)
+        var watch = Stopwatch.StartNew();
+        while (MapPopulator.instance.completionPercentage < 100f && watch.Elapsed.TotalSeconds < 10)
         {
             Scene.Step();
             Thread.Sleep(2);
@@ -74,50 +75,12 @@ public class GeometryTests
         return map.GetComponentInChildren<MapTileGroup>();
     }
 
-    static readonly DVector2 Origo = new DVector2(60.17, 24.94);
+    internal static readonly DVector2 Origo = new DVector2(60.17, 24.94);
 
-    /// <summary>The feature as the map server sends it: [lng, lat] rings and triangle indices.</summary>
-    static object[] BuildingFeature()
+    /// <summary>The building as the map data file gives it: a GeoJSON polygon of [lng, lat] points.</summary>
+    static string BuildingFeature()
     {
-        var tags = new Dictionary<object, object> { { "building", "yes" }, { "height", "20 m" } };
-        float[,] corners = { { MinX, MinZ }, { MaxX, MinZ }, { MaxX, MaxZ }, { MinX, MaxZ } };
-        var ring = new object[4];
-        for (int i = 0; i < 4; i++)
-        {
-            DVector2 loc = Location.WorldToLoc(Location.LocToWorld(Origo) + new Vector2(corners[i, 0], corners[i, 1]));
-            ring[i] = new object[] { loc.y, loc.x };
-        }
-        var feature = new Dictionary<object, object> { { "properties", tags }, { "v", new object[] { ring } }, { "i", new[] { 0, 1, 2, 0, 2, 3 } } };
-        return new object[] { feature };
-    }
-
-    /// <summary>A map server on 127.0.0.1 that answers every tile with the same features.</summary>
-    sealed class MapServer : IDisposable
-    {
-        readonly HttpListener listener = new HttpListener();
-        public readonly string url;
-
-        public MapServer(object[] features)
-        {
-            byte[] body = new MsgPack.BoxingPacker().Pack(features);
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
-            listener.Prefixes.Add(url);
-            listener.Start();
-            Task.Run(() =>
-            {
-                while (true)
-                {
-                    HttpListenerContext context;
-                    try { context = listener.GetContext(); } catch (Exception) { return; }
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
-            });
-        }
-
-        public void Dispose() { listener.Close(); }
+        return "{ \"properties\": { \"building\": \"yes\", \"height\": \"20 m\" }, \"geometry\": { \"type\": \"Polygon\", \"coordinates\": [" +
+            MapTests.Coordinates(MinX, MinZ, MaxX, MinZ, MaxX, MaxZ, MinX, MaxZ) + "] } }";
     }
 }
