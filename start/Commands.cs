@@ -9,7 +9,7 @@ using UnityEngine;
 public static class Commands
 {
     public const string Help =
-        "tap X Y | drag X1 Y1 X2 Y2 | pinch X Y FROM TO | key K | press CONTROL | type FIELD TEXT | gps LAT LNG | screen | quit";
+        "tap X Y | drag X1 Y1 X2 Y2 | pinch X Y FROM TO | key K | press CONTROL | type \"FIELD\" TEXT | gps LAT LNG | screen | quit";
 
     /// <summary>Runs one command; false when it asks to quit.</summary>
     public static bool Run(string line)
@@ -28,14 +28,14 @@ public static class Commands
                 case "pinch": Pinch(P(w, 1), F(w[3]), F(w[4])); break;
                 case "key": Input.QueueKey(w[1]); break;
                 case "press": Press(Rest(line, 1)); break;
-                case "type": Type(w[1], Rest(line, 2)); break;
+                case "type": Type(Rest(line, 1)); break;
                 case "gps": Input.location.SetPosition(F(w[1]), F(w[2]), 0f, 10f); break;
                 case "screen": Console.Write(Screen()); break;
                 case "quit": return false;
                 default: Console.WriteLine("commands: " + Help); break;
             }
         }
-        catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException)
+        catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException || e is ArgumentException)
         {
             Console.WriteLine("commands: " + Help);
         }
@@ -110,8 +110,12 @@ public static class Commands
         }
     }
 
-    static void Type(string name, string text)
+    /// <summary>"type NAME TEXT", the name in quotes when it holds spaces: type "Email Field" me@example.com</summary>
+    static void Type(string args)
     {
+        int split = args.StartsWith("\"") ? args.IndexOf('"', 1) + 1 : args.IndexOf(' ');
+        string name = args.Substring(0, split).Trim('"');
+        string text = args.Substring(split).Trim();
         UITextField field = Find<UITextField>(name);
         if (field != null && !field.Type(text))
         {
@@ -119,25 +123,28 @@ public static class Commands
         }
     }
 
-    /// <summary>The shown panels, then the texts of the shown labels, buttons and fields.</summary>
+    /// <summary>The shown panels, then the texts of the shown labels, buttons and fields, as the enabled cameras show them.</summary>
     public static string Screen()
     {
         System.Text.StringBuilder text = new System.Text.StringBuilder();
         foreach (UIPanelBase panel in UnityEngine.Object.FindObjectsOfType(typeof(UIPanelBase)))
         {
-            text.AppendLine("panel: " + panel.name);
+            if (Ui.camera.enabled)
+            {
+                text.AppendLine("panel: " + panel.name);
+            }
         }
         foreach (SpriteRoot element in UnityEngine.Object.FindObjectsOfType(typeof(SpriteRoot)))
         {
             Transform parent = element.transform.parent;
             bool isControlText = element is SpriteText && parent != null && parent.GetComponent<AutoSpriteControlBase>() != null;
-            if (!element.IsShown || isControlText || !(element is SpriteText || element is AutoSpriteControlBase))
+            if (!element.IsShown || isControlText || !(element is SpriteText || element is AutoSpriteControlBase) || !element.RenderCameraOrMain.enabled)
             {
                 continue;
             }
             string kind = element is UITextField ? "field" : element is SpriteText ? "label" : element is UIProgressBar ? "bar" : "button";
             string value = element is UIProgressBar ? ((UIProgressBar)element).Value.ToString("0.00", CultureInfo.InvariantCulture) : element.Text;
-            if (!string.IsNullOrEmpty(value))
+            if (!string.IsNullOrEmpty(value) || !(element is SpriteText))
             {
                 text.AppendLine(kind + " " + element.name + ": " + value);
             }

@@ -10,6 +10,13 @@ public static class MainLevel
     public static string mapServerUrl = "http://127.0.0.1:8080/";
     public static string assetUrl = "http://127.0.0.1:8080/assets/";
 
+    /// <summary>The first scene: its loader asks for the "Main" level, which Build makes.</summary>
+    public static void LoadFirstScene()
+    {
+        Engine.levels["Main"] = Build;
+        new GameObject("Main Scene Loader").AddComponent<MainSceneLoader>();
+    }
+
     public static void Build()
     {
         Prefabs.Register();
@@ -89,7 +96,7 @@ public static class MainLevel
         {
             panel.gameObject.SetActive(false);
         }
-        MapLoading.instance.gameObject.SetActiveRecursively(false);
+        MapLoading.instance.SetMapLoading(false);
     }
 
     static GameObject Root(string name)
@@ -170,13 +177,18 @@ public static class MainLevel
     {
         GameObject screen = Ui.Node("Loading Screen", ui);
         MapLoading loading = screen.AddComponent<MapLoading>();
-        loading.uiCamera = Ui.Add<Camera>("Loading Camera", screen.transform);
+        loading.uiCamera = Ui.Add<Camera>("Loading Camera", ui);
         loading.uiCamera.orthographic = true;
+        loading.uiCamera.orthographicSize = Screen.height / 2.0f;
+        loading.uiCamera.transform.localPosition = new Vector3(0f, 0f, -100f);
+        Camera menuCamera = Ui.camera;
+        Ui.camera = loading.uiCamera;
         loading.mainGameCamera = gameCamera;
-        loading.mainUiCamera = Ui.camera;
+        loading.mainUiCamera = menuCamera;
         loading.progressBar = Ui.Bar("Loading Bar", screen.transform, 0f, -200f, 600f, 20f);
         loading.debugLoadingLabel = Ui.Label("Loading Debug Text", screen.transform, 0f, -160f);
         loading.destinationLabel = Ui.Label("Destination Label", screen.transform, 0f, -250f);
         Ui.Label("Loading Label", screen.transform, 0f, 0f, "Loading map...");
+        Ui.camera = menuCamera;
     }
 }

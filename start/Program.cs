@@ -16,6 +16,10 @@ public static class Program
     public static int Main(string[] args)
     {
         int fps = 30;
+        // The stand-in servers run on this machine.
+        Constants.server = "127.0.0.1";
+        Constants.serverPort = 3327;
+        Constants.backupServerPort = 3328;
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
             string value = args[i + 1];
@@ -37,8 +41,7 @@ public static class Program
             return 2;
         }
 
-        Engine.levels["Main"] = MainLevel.Build;
-        new GameObject("Main Scene Loader").AddComponent<MainSceneLoader>();
+        MainLevel.LoadFirstScene();
 
         ConcurrentQueue<string> commands = new ConcurrentQueue<string>();
         Thread reader = new Thread(() =>

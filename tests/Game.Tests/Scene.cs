@@ -26,4 +26,26 @@ public static class Scene
     {
         for (int i = 0; i < frames; i++) Engine.Step(deltaTime);
     }
+
+    /// <summary>Steps frames until <paramref name="done"/>, for at most <paramref name="seconds"/> of real time.</summary>
+    public static bool StepUntil(Func<bool> done, double seconds = 10)
+    {
+        var watch = System.Diagnostics.Stopwatch.StartNew();
+        while (!done())
+        {
+            if (watch.Elapsed.TotalSeconds > seconds) return false;
+            Step();
+            System.Threading.Thread.Sleep(2);
+        }
+        return true;
+    }
+
+    public static int FreePort()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
 }

@@ -22,8 +22,8 @@ public class TalkerTests : IDisposable
     {
         Scene.Reset();
         Constants.server = "127.0.0.1";
-        Constants.serverPort = FreePort();
-        Constants.backupServerPort = FreePort();
+        Constants.serverPort = Scene.FreePort();
+        Constants.backupServerPort = Scene.FreePort();
     }
 
     public void Dispose()
@@ -36,14 +36,6 @@ public class TalkerTests : IDisposable
         Constants.connectionProblemTimeout = oldTimeout;
     }
 
-    static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
 
     GameServer StartServer(string session = null)
     {
@@ -57,18 +49,6 @@ public class TalkerTests : IDisposable
         return new GameObject(name).AddComponent<T>();
     }
 
-    /// <summary>Steps frames until <paramref name="done"/>, for at most five seconds of real time.</summary>
-    static bool StepUntil(Func<bool> done)
-    {
-        var watch = Stopwatch.StartNew();
-        while (!done())
-        {
-            if (watch.Elapsed.TotalSeconds > 5) return false;
-            Scene.Step();
-            Thread.Sleep(5);
-        }
-        return true;
-    }
 
     Dictionary<object, object> Received(string cmd)
     {
@@ -90,7 +70,7 @@ public class TalkerTests : IDisposable
 
         Talker.instance.SendMsg(ev);
 
-        Assert.True(StepUntil(() => Received("move") != null && Talker.instance.nonce != null));
+        Assert.True(Scene.StepUntil(() => Received("move") != null && Talker.instance.nonce != null));
         Dictionary<object, object> got = Received("move");
         Assert.Equal("cast", got["_type"]);
         Assert.Equal(ev.id, got["_id"]);
@@ -117,7 +97,7 @@ public class TalkerTests : IDisposable
 
         LogIn();
 
-        Assert.True(StepUntil(() => GameObject.Find("Tank7") != null));
+        Assert.True(Scene.StepUntil(() => GameObject.Find("Tank7") != null));
         GameObject tank = GameObject.Find("Tank7");
         Assert.Equal(new Vector3(1.5f, 2f, -3f), tank.transform.localPosition);
         Assert.Equal("Major", tank.GetComponent<ObjectInfo>().rank);
@@ -144,7 +124,7 @@ public class TalkerTests : IDisposable
             ["Tank:Transform:position:x"] = null, ["Tank:ObjectInfo:rank"] = null,
         });
 
-        Assert.True(StepUntil(() => Received("query_value_result") != null));
+        Assert.True(Scene.StepUntil(() => Received("query_value_result") != null));
         Dictionary<object, object> answer = Received("query_value_result");
         Assert.Equal("q1", answer["_id"]);
         Assert.Equal(4.5f, answer["Tank:Transform:position:x"]);
@@ -158,7 +138,7 @@ public class TalkerTests : IDisposable
 
         Add<Talker>("Talker");
 
-        Assert.True(StepUntil(() => Talker.instance.nonce != null));
+        Assert.True(Scene.StepUntil(() => Talker.instance.nonce != null));
     }
 
     [Fact]
@@ -177,7 +157,7 @@ public class TalkerTests : IDisposable
             silent.Stop();
             Talker.instance.SendMsg(new FeralEvent("registration", "set"));
 
-            Assert.True(StepUntil(() => Talker.instance.nonce != null));
+            Assert.True(Scene.StepUntil(() => Talker.instance.nonce != null));
             // The first connection was closed: its stream ends after the request.
             first.ReceiveTimeout = 5000;
             var buffer = new byte[256];

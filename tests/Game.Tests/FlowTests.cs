@@ -1,0 +1,112 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>From start to play, through the level the start builds and its commands.</summary>
+public class FlowTests
+{
+    const string Login = "{ \"refuse\": { } }";
+
+    static void LogIn(Play play, string email, string password)
+    {
+        play.Do("press Login Button");
+        play.Do("type \"Email Field\" " + email);
+        play.Do("type \"Password Field\" " + password);
+        play.Do("press Registration Button");
+    }
+
+    [Fact]
+    public void PlayLoginMenuShowsOnceTheNonceHasCome()
+    {
+        using (var play = new Play())
+        {
+            Assert.NotNull(Talker.instance.nonce);
+            play.Until(() => play.Screen.Contains("panel: Play Login Panel"));
+            Assert.Contains("button Play Button: PLAY", play.Screen);
+            Assert.Contains("button Login Button: LOGIN", play.Screen);
+        }
+    }
+
+    [Fact]
+    public void LoginSendsANoncedHashAndShowsTheScreenName()
+    {
+        using (var play = new Play())
+        {
+            LogIn(play, "tanker@example.com", "secret1");
+            Assert.True(play.Until(() => ApplicationState.instance.screenName == "tanker"));
+
+            var login = play.Sent("newlogin")[0];
+            Assert.Equal("tanker@example.com", login["user"]);
+            Assert.Equal(FeralUtils.NoncedPassword(FeralUtils.PasswordHash("secret1"), Talker.instance.nonce), login["passwd"]);
+            Assert.Equal("tanker", GameController.instance.playerInfo.screenNameLabel.Text);
+        }
+    }
+
+    [Fact]
+    public void RefusedLoginShowsItsReason()
+    {
+        using (var play = new Play("{ \"refuse\": { \"newlogin\": \"Wrong password.\" } }"))
+        {
+            LogIn(play, "tanker@example.com", "wrong1");
+            Assert.True(play.Until(() => play.Screen.Contains("label Please Wait Label: Wrong password.")));
+        }
+    }
+
+    [Fact]
+    public void RegistrationChecksThePasswordThenSavesTheCredentialsForTheNextPlay()
+    {
+        using (var play = new Play())
+        {
+            play.Do("press Play Button");
+            Assert.Contains("label Title Label: Register", play.Screen);
+            play.Do("type \"Email Field\" new@example.com");
+            play.Do("type \"Password Field\" abc");
+            play.Do("press Registration Button");
+            Assert.Contains("label Password Info Label: Password too short.", play.Screen);
+            Assert.Empty(play.Sent("registration"));
+
+            play.Do("type \"Password Field\" secret1");
+            play.Do("press Registration Button");
+            Assert.True(play.Until(() => PlayerPrefs.GetString("user") == "new@example.com"));
+            Assert.Single(play.Sent("registration"));
+        }
+        using (var play = new Play())
+        {
+            play.Do("press Play Button");
+            Assert.True(play.Until(() => play.Sent("newlogin").Length == 1));
+            Assert.Equal("new@example.com", play.Sent("newlogin")[0]["user"]);
+            Assert.True(play.Until(() => ApplicationState.instance.screenName == "new"));
+        }
+    }
+
+    [Fact]
+    public void NameChangeChecksTheLengthThenSendsTheNewName()
+    {
+        using (var play = new Play())
+        {
+            LogIn(play, "tanker@example.com", "secret1");
+            Assert.True(play.Until(() => ApplicationState.instance.screenName == "tanker"));
+            play.Do("press Change Name Button");
+            play.Do("type \"Player Name Field\" ab");
+            play.Do("press Registration Button");
+            Assert.Equal("Player name too short.", GameController.instance.registrationHandler.infoPlayerNameLabel.Text);
+            Assert.Empty(play.Sent("changename"));
+
+            play.Do("type \"Player Name Field\" Rommel");
+            play.Do("press Registration Button");
+            Assert.True(play.Until(() => play.Sent("changename").Length == 1 && GameController.instance.playerInfo.screenNameLabel.Text == "Rommel"));
+        }
+    }
+
+    [Fact]
+    public void LoginStartsTheMapLoadingReportsTheDeviceAndPlaysOnceLoaded()
+    {
+        using (var play = new Play("{ \"events\": [ { \"_cmd\": \"goadd\", \"_type\": \"cast\", \"_id\": \"1\", \"id\": \"Map\", " +
+                                   "\"components\": { \"Location\": { \"loc\": [60.17, 24.94] } } } ] }"))
+        {
+            LogIn(play, "tanker@example.com", "secret1");
+            Assert.True(play.Until(() => MapLoading.instance.loading));
+            Assert.True(play.Until(() => play.Sent("device_info").Length == 1));
+            Assert.True(play.Until(() => ApplicationState.instance.playState == ApplicationState.PlayState.Play));
+        }
+    }
+}
