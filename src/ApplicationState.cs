@@ -61,20 +61,32 @@ public class ApplicationState : MonoBehaviour
             yield return null;
         }
 
-        string user = PlayerPrefs.GetString("user");
-        string pass = PlayerPrefs.GetString("pass");
-        if (user == string.Empty || pass == string.Empty)
+        // Without saved credentials the player registers first; the registration saves them.
+        if (!HasCredentials())
         {
             GameController.instance.ShowRegistrationScreen();
-            yield break;
+            while (!HasCredentials())
+            {
+                if (abortLogin)
+                {
+                    yield break;
+                }
+                yield return null;
+            }
+            GameController.instance.ShowLoginScreen();
         }
 
         playState = PlayState.LoggingIn;
         Dictionary<object, object> dict = new Dictionary<object, object>();
-        dict["user"] = user;
-        dict["passwd"] = FeralUtils.NoncedPassword(pass, Talker.instance.nonce);
+        dict["user"] = PlayerPrefs.GetString("user");
+        dict["passwd"] = FeralUtils.NoncedPassword(PlayerPrefs.GetString("pass"), Talker.instance.nonce);
         loginEvent.data = dict;
         Talker.instance.SendMsg(loginEvent);
+    }
+
+    private bool HasCredentials()
+    {
+        return PlayerPrefs.GetString("user") != string.Empty && PlayerPrefs.GetString("pass") != string.Empty;
     }
 
     void Update()

@@ -59,13 +59,11 @@ public static class Program
         double last = 0;
         while (true)
         {
-            while (commands.TryDequeue(out string command))
+            // One command a frame, so that what a press brings up is there for the next command.
+            if (commands.TryDequeue(out string command) && !Commands.Run(command))
             {
-                if (!Commands.Run(command))
-                {
-                    PlayerPrefs.Save();
-                    return 0;
-                }
+                PlayerPrefs.Save();
+                return 0;
             }
             double now = clock.Elapsed.TotalSeconds;
             Engine.Step((float)(now - last));
