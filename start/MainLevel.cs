@@ -86,6 +86,8 @@ public static class MainLevel
         Ui.camera.gameObject.AddComponent<UIManager>();
 
         BuildMenus(ui.transform, controller, state);
+        Menus.Build(controller.menuPanelManager, controller);
+        Hud.Build(ui.transform);
         BuildLoadingScreen(ui.transform, gameCamera);
 
         foreach (GameObject root in new[] { world, game, cameras, ui })
