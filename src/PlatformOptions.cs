@@ -26,6 +26,14 @@ public class PlatformOptions : MonoBehaviour
     void Awake()
     {
         instance = this;
+        // OptionsToggle shows an unsaved option as on, so the options that start off are saved.
+        foreach (string option in new[] { OPTION_INVERT_X, OPTION_INVERT_Y })
+        {
+            if (!PlayerPrefs.HasKey(option))
+            {
+                SetInt(option, DefaultInt(option));
+            }
+        }
     }
 
     void Start()

@@ -138,7 +138,7 @@ public static class Commands
         {
             Transform parent = element.transform.parent;
             bool isControlText = element is SpriteText && parent != null && parent.GetComponent<AutoSpriteControlBase>() != null;
-            if (!element.IsShown || isControlText || !(element is SpriteText || element is AutoSpriteControlBase) || !element.RenderCameraOrMain.enabled)
+            if (!element.IsShown || isControlText || !(element is SpriteText || element is AutoSpriteControlBase) || element.RenderCameraOrMain == null || !element.RenderCameraOrMain.enabled)
             {
                 continue;
             }

@@ -15,6 +15,7 @@ public static class Prefabs
             toggle.toggleButton = Ui.Add<UIStateToggleBtn>("Toggle", go.transform);
             toggle.toggleButton.scriptWithMethodToInvoke = toggle;
             toggle.toggleButton.methodToInvoke = "TogglePressed";
+            go.AddComponent<OptionsRowName>();
         });
         Resources.RegisterPrefab("Prefabs/GUI/Options Slider Element", go =>
         {
@@ -23,6 +24,7 @@ public static class Prefabs
             slider.slider.scriptWithMethodToInvoke = slider;
             slider.slider.methodToInvoke = "SliderChanged";
             slider.slider.Value = 0.5f;
+            go.AddComponent<OptionsRowName>();
         });
     }
 }

@@ -69,7 +69,7 @@ public class FlowTests
             Assert.True(play.Until(() => PlayerPrefs.GetString("user") == "new@example.com"));
             Assert.Single(play.Sent("registration"));
         }
-        using (var play = new Play())
+        using (var play = new Play("{}", sameDevice: true))
         {
             play.Do("press Play Button");
             Assert.True(play.Until(() => play.Sent("newlogin").Length == 1));

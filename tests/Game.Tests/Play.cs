@@ -14,8 +14,13 @@ public sealed class Play : IDisposable
     public readonly GameServer server;
     readonly string sessionFile = Path.GetTempFileName();
 
-    public Play(string session = "{}")
+    /// <summary>A start on a new device, or on the same one as the start before (its PlayerPrefs and cache kept).</summary>
+    public Play(string session = "{}", bool sameDevice = false)
     {
+        if (!sameDevice)
+        {
+            Scene.NewDevice();
+        }
         Scene.Reset();
         File.WriteAllText(sessionFile, session);
         server = new GameServer(0, sessionFile) { Output = null };

@@ -9,7 +9,12 @@ using Xunit;
 /// <summary>Test helpers: a fresh scene, and stepping its frames.</summary>
 public static class Scene
 {
-    static readonly string dataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + Guid.NewGuid());
+    static string dataPath = NewDataPath();
+
+    static string NewDataPath() { return System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + Guid.NewGuid()); }
+
+    /// <summary>A device never used before: no PlayerPrefs, no cache.</summary>
+    public static void NewDevice() { dataPath = NewDataPath(); }
 
     /// <summary>Empties the scene and forgets the game's singletons, as a new start of the program would.</summary>
     public static void Reset()
