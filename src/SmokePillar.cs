@@ -4,6 +4,7 @@ using UnityEngine;
 /// Procedural smoke tube. It has numPoints rings of segments+1 vertices, widening from minRadius to
 /// maxRadius up to height, and is bulged each render by numDeformers moving spheres.
 /// </summary>
+[RequireComponent(typeof(MeshRenderer))]
 public class SmokePillar : MonoBehaviour {
 	
 	public int vertexStep = 1;
@@ -79,10 +80,10 @@ public class SmokePillar : MonoBehaviour {
 			
 		for (int point = 0; point < numPoints - 1; ++point) {
 			for (int seg = 0; seg < segments; ++seg) {
-				int p2 = point*segments + seg;
-				int p3 = point*segments + seg + 1;
-				int p4 = (point+1)*segments + seg + 1;
-				int p5 = (point+1)*segments + seg;
+				int p2 = point*(segments+1) + seg;
+				int p3 = point*(segments+1) + seg + 1;
+				int p4 = (point+1)*(segments+1) + seg + 1;
+				int p5 = (point+1)*(segments+1) + seg;
 				
 				faces[currentFace++] = p2;
 				faces[currentFace++] = p3;
@@ -144,8 +145,9 @@ public class SmokePillar : MonoBehaviour {
 			
 			for (int seg = 0; seg < segments + 1; ++seg) {
 				
+				// The ring's last vertex closes it on the first, with the same wobble.
 				float sx = seg;
-				if (sx > 1) { --sx; }
+				if (sx >= segments) { sx = 0; }
 				
 				float s = sx / ((float) segments);
 				float angle = sx * Mathf.PI * 2 / ((float) segments);

@@ -31,7 +31,7 @@ public static class MainLevel
         GameObject map = Ui.Node("Map", world.transform);
         map.AddComponent<MapServerNotifier>();
         MapPopulator populator = map.AddComponent<MapPopulator>();
-        Ui.Node("MoveTarget", world.transform).AddComponent<MeshRenderer>();
+        Ui.Node("MoveTarget", world.transform).AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse")) { name = "MoveTarget" };
         Ui.Node("Action Playlist Container", world.transform);
 
         // Managers.
@@ -50,6 +50,8 @@ public static class MainLevel
         game.AddComponent<ListHandler>();
         game.AddComponent<MaterialManager>();
         game.AddComponent<AIManager>();
+        game.AddComponent<ShootTargets>();
+        game.AddComponent<Shooting>();
         game.AddComponent<PathFinder>();
         game.AddComponent<CollisionData>();
         game.AddComponent<AssetBundleManager>();
@@ -87,7 +89,7 @@ public static class MainLevel
 
         BuildMenus(ui.transform, controller, state);
         Menus.Build(controller.menuPanelManager, controller);
-        Hud.Build(ui.transform);
+        Hud.Build(ui.transform, world.transform);
         BuildLoadingScreen(ui.transform, gameCamera);
 
         foreach (GameObject root in new[] { world, game, cameras, ui })
@@ -99,6 +101,7 @@ public static class MainLevel
             panel.gameObject.SetActive(false);
         }
         MapLoading.instance.SetMapLoading(false);
+        Extras.Build(controller);
     }
 
     static GameObject Root(string name)

@@ -180,9 +180,11 @@ namespace UnityEngine
         public LightType type = LightType.Point;
     }
 
+    /// <summary>Plays from its creation (or Play) for its delay and duration, or on while it loops.</summary>
     public class ParticleSystem : Component
     {
         bool playing = true;
+        float playedAt = Time.time;
         public float startDelay;
         public Color startColor = Color.white;
         public float duration = 1f;
@@ -190,9 +192,9 @@ namespace UnityEngine
         public bool enableEmission = true;
         public bool playOnAwake = true;
 
-        public bool isPlaying { get { return playing; } }
-        public bool IsAlive() { return playing; }
-        public void Play() { playing = true; }
+        public bool isPlaying { get { return playing && (loop || Time.time < playedAt + startDelay + duration); } }
+        public bool IsAlive() { return isPlaying; }
+        public void Play() { if (!isPlaying) playedAt = Time.time; playing = true; }
         public void Stop() { playing = false; }
         public void Pause() { playing = false; }
         public void Clear() { }

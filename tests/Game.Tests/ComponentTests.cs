@@ -1,0 +1,72 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The effects, layout helpers, labels and debug aids, in a bare scene or the start's level.</summary>
+public class ComponentTests
+{
+    [Fact]
+    public void SmokePillarBuildsItsTubeAndMovesItWhileSeen()
+    {
+        Scene.Reset();
+        Camera cam = new GameObject("Camera").AddComponent<Camera>();
+        cam.transform.position = new Vector3(0f, 5f, -20f);
+        SmokePillar pillar = new GameObject("Smoke").AddComponent<SmokePillar>();
+        Mesh mesh = pillar.GetComponent<MeshFilter>().sharedMesh;
+
+        // 50 rings of 9 vertices, the last closing each ring on its first; each quad joins a ring to the next.
+        Assert.Equal(50 * 9, mesh.vertices.Length);
+        Assert.Equal(49 * 8 * 6, mesh.triangles.Length);
+        Assert.Equal(50 * 9 - 1, mesh.triangles.Max());
+        for (int ring = 0; ring < 50; ring++) Assert.Equal(mesh.vertices[ring * 9], mesh.vertices[ring * 9 + 8]);
+        for (int i = 0; i < mesh.triangles.Length; i += 6) Assert.Equal(9, mesh.triangles[i + 2] - mesh.triangles[i + 1]);
+
+        Vector3[] before = (Vector3[])mesh.vertices.Clone();
+        Scene.Step();
+        Assert.Contains(Enumerable.Range(0, before.Length), i => before[i] != mesh.vertices[i]);
+
+        cam.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+        before = (Vector3[])mesh.vertices.Clone();
+        Scene.Step();
+        Assert.Equal(before, mesh.vertices);
+    }
+
+    [Fact]
+    public void MainMenuShowsTheVersionInTheCornerThatCustomAlignPlaces()
+    {
+        using (var play = new Play())
+        {
+            GameController.instance.ShowMainMenu();
+            Assert.True(play.Until(() => play.Screen.Contains("label Version Label: Version: " + Constants.clientVersion)));
+            Assert.Equal(new Vector3(Screen.width / 2f, -Screen.height / 2f, 0f), GameObject.Find("Version Corner").transform.localPosition);
+        }
+    }
+
+    [Fact]
+    public void ClientSpeedHalfRunsTheGameAtHalfTime()
+    {
+        Scene.Reset();
+        Configuration configuration = new GameObject("Configuration").AddComponent<Configuration>();
+        configuration.clientSpeed = Configuration.ClientSpeed.Half;
+        Scene.Step();
+        Assert.Equal(0.5f, Time.timeScale);
+
+        float before = Time.time;
+        Scene.Step(1, 0.1f);
+        Assert.Equal(before + 0.05f, Time.time, 5);
+    }
+
+    [Fact]
+    public void PerlinNoiseVariesWithItsInputOnceTheGameControllerInitialisesIt()
+    {
+        Scene.Reset();
+        PerlinUtil.noise = null;
+        Assert.Equal(0.0, PerlinUtil.Noise2d(0.3, 0.7));
+
+        new GameObject("World");
+        new GameObject("Game").AddComponent<GameController>();
+
+        Assert.NotEqual(PerlinUtil.Noise2d(0.3, 0.7), PerlinUtil.Noise2d(2.5, 1.1));
+        Assert.NotEqual(PerlinUtil.Noise2d(0.3, 0.7), PerlinUtil.Noise2d(0.3, 1.7));
+    }
+}
