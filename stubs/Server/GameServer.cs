@@ -22,6 +22,8 @@ public class GameServer
     readonly int requestedPort;
     readonly Dictionary<string, string> refuse = new Dictionary<string, string>();
     readonly List<Dictionary<object, object>> sessionEvents = new List<Dictionary<object, object>>();
+    /// <summary>The object whose VehicleController a client's "move" drives (the session's "drive"), or null.</summary>
+    readonly string drive;
 
     readonly object sync = new object();
     readonly List<Client> clients = new List<Client>();
@@ -53,6 +55,7 @@ public class GameServer
         {
             if (doc.RootElement.TryGetProperty("refuse", out JsonElement r))
                 foreach (JsonProperty p in r.EnumerateObject()) refuse[p.Name] = p.Value.GetString();
+            if (doc.RootElement.TryGetProperty("drive", out JsonElement d)) drive = d.GetString();
             if (doc.RootElement.TryGetProperty("events", out JsonElement events))
                 foreach (JsonElement e in events.EnumerateArray()) sessionEvents.Add((Dictionary<object, object>)FromJson(e));
         }
@@ -159,6 +162,12 @@ public class GameServer
         string cmd = map.TryGetValue("_cmd", out object o) ? o as string : null;
         string type = map.TryGetValue("_type", out o) ? o as string : null;
         object id = map.TryGetValue("_id", out o) ? o : null;
+        // A move of two points or more drives the session's tank; the first move only tells where it stands.
+        if (cmd == "move" && drive != null && map.TryGetValue("path", out o) && o is object[] path && path.Length > 1)
+        {
+            lock (sync) Write(c, Drive(path));
+            return;
+        }
         if (cmd == null || (type != "set" && type != "get") || cmd.EndsWith("_result") || cmd.EndsWith("_error")) return;
 
         lock (sync)
@@ -185,6 +194,24 @@ public class GameServer
                 waiting.Clear();
             }
         }
+    }
+
+    /// <summary>The answer to a move: the driven object's VehicleController gets the path, its [x, y] points one after another.</summary>
+    Dictionary<object, object> Drive(object[] path)
+    {
+        var points = new List<object>();
+        foreach (object point in path)
+            if (point is object[] xy && xy.Length == 2)
+            {
+                points.Add(Convert.ToDouble(xy[0], CultureInfo.InvariantCulture));
+                points.Add(Convert.ToDouble(xy[1], CultureInfo.InvariantCulture));
+            }
+        var vehicle = new Dictionary<object, object> { ["movePath"] = points.ToArray() };
+        return new Dictionary<object, object>
+        {
+            ["_cmd"] = "gomodify", ["_type"] = "cast", ["_id"] = "0", ["id"] = drive,
+            ["components"] = new Dictionary<object, object> { ["VehicleController"] = vehicle }
+        };
     }
 
     // Called with sync held, so that messages to a client keep their order.

@@ -103,6 +103,7 @@ namespace UnityEngine
                 if (GetComponent(req.type) == null) AddComponent(req.type);
             Component c = (Component)Activator.CreateInstance(type, true);
             components_Add(c);
+            if (c is BoxCollider box) box.FitMesh();
             if (c is Behaviour b && activeInHierarchy) b.Activate();
             return c;
         }

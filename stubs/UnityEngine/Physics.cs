@@ -41,6 +41,17 @@ namespace UnityEngine
         public Vector3 center = Vector3.zero;
         public Vector3 size = Vector3.one;
 
+        /// <summary>As Unity does on AddComponent: the box fits the bounds of the object's mesh, if it has one.</summary>
+        internal void FitMesh()
+        {
+            MeshFilter filter = GetComponent<MeshFilter>();
+            if (filter == null || filter.sharedMesh == null || filter.sharedMesh.vertices.Length == 0) return;
+            var bounds = new Bounds(filter.sharedMesh.vertices[0], Vector3.zero);
+            foreach (Vector3 v in filter.sharedMesh.vertices) bounds.Encapsulate(v);
+            center = bounds.center;
+            size = bounds.size;
+        }
+
         internal override float Intersect(Ray ray, out Vector3 normal)
         {
             // In the box's own space the box is axis aligned.

@@ -29,7 +29,7 @@ public class FlowTests
     [Fact]
     public void LoginSendsANoncedHashAndShowsTheScreenName()
     {
-        using (var play = new Play())
+        using (var play = new Play(DriveTests.StartSession()))
         {
             LogIn(play, "tanker@example.com", "secret1");
             Assert.True(play.Until(() => ApplicationState.instance.screenName == "tanker"));
@@ -37,7 +37,10 @@ public class FlowTests
             var login = play.Sent("newlogin")[0];
             Assert.Equal("tanker@example.com", login["user"]);
             Assert.Equal(FeralUtils.NoncedPassword(FeralUtils.PasswordHash("secret1"), Talker.instance.nonce), login["passwd"]);
-            Assert.Equal("tanker", GameController.instance.playerInfo.screenNameLabel.Text);
+            // The loading screen goes once the map is there and the server has added the player's tank.
+            Assert.True(play.Until(() => play.Screen.Contains("panel: Main Menu Panel")));
+            Assert.False(MapLoading.instance.loading);
+            Assert.Contains("label Screen Name Label: tanker", play.Screen);
         }
     }
 
@@ -81,10 +84,10 @@ public class FlowTests
     [Fact]
     public void NameChangeChecksTheLengthThenSendsTheNewName()
     {
-        using (var play = new Play())
+        using (var play = new Play(DriveTests.StartSession()))
         {
             LogIn(play, "tanker@example.com", "secret1");
-            Assert.True(play.Until(() => ApplicationState.instance.screenName == "tanker"));
+            Assert.True(play.Until(() => play.Screen.Contains("label Screen Name Label: tanker")));
             play.Do("press Change Name Button");
             play.Do("type \"Player Name Field\" ab");
             play.Do("press Registration Button");
@@ -93,7 +96,9 @@ public class FlowTests
 
             play.Do("type \"Player Name Field\" Rommel");
             play.Do("press Registration Button");
-            Assert.True(play.Until(() => play.Sent("changename").Length == 1 && GameController.instance.playerInfo.screenNameLabel.Text == "Rommel"));
+            Assert.True(play.Until(() => play.Sent("changename").Length == 1 && play.Screen.Contains("label Please Wait Label: Success.")));
+            play.Do("press Back Button");
+            Assert.True(play.Until(() => play.Screen.Contains("label Screen Name Label: Rommel")));
         }
     }
 

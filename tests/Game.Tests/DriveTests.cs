@@ -1,0 +1,144 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Tap to drive, the tank and the camera: the start's session (stubs/Server/session.json) on the map of
+/// stubs/Server/map.json, through the start's level and commands, logged in and past the loading screen.
+/// </summary>
+public class DriveTests : IDisposable
+{
+    readonly MapServer map;
+    readonly Play play;
+    readonly string mapServerUrl = MainLevel.mapServerUrl;
+
+    public DriveTests()
+    {
+        map = new MapServer(0, Path.Combine(Root(), "stubs", "Server", "map.json"), null);
+        map.Start();
+        MainLevel.mapServerUrl = "http://127.0.0.1:" + map.Port + "/";
+        play = new Play(StartSession());
+        play.Do("press Login Button");
+        play.Do("type \"Email Field\" tanker@example.com");
+        play.Do("type \"Password Field\" secret1");
+        play.Do("press Registration Button");
+        Assert.True(play.Until(() => ApplicationState.instance.playState == ApplicationState.PlayState.Play && !MapLoading.instance.loading));
+        // The tank's first move only tells the server where it stands.
+        Assert.True(play.Until(() => play.Sent("move").Length == 1));
+    }
+
+    public void Dispose()
+    {
+        play.Dispose();
+        map.Stop();
+        MainLevel.mapServerUrl = mapServerUrl;
+    }
+
+    static string Root()
+    {
+        string dir = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "Game.slnx"))) dir = Path.GetDirectoryName(dir);
+        return dir;
+    }
+
+    /// <summary>The start command's session: the map's origo, the player's tank and two enemies.</summary>
+    internal static string StartSession()
+    {
+        return File.ReadAllText(Path.Combine(Root(), "stubs", "Server", "session.json"));
+    }
+
+    /// <summary>Whether the map's ground collider lies under <paramref name="point"/> yet.</summary>
+    static bool OnGround(Vector3 point)
+    {
+        RaycastHit hit;
+        return Physics.Raycast(point + Vector3.up * 10f, Vector3.down, out hit, Mathf.Infinity, 1 << LayerMask.NameToLayer("Map Inaccurate Collider"))
+            && hit.collider is MeshCollider;
+    }
+
+    static Vector3[] PathOf(System.Collections.Generic.Dictionary<object, object> move)
+    {
+        return ((object[])move["path"]).Cast<object[]>()
+            .Select(p => Location.WorldToUnity(new DVector2(Convert.ToDouble(p[0]), Convert.ToDouble(p[1])))).ToArray();
+    }
+
+    static string Number(double value)
+    {
+        return value.ToString("0.0#########", CultureInfo.InvariantCulture);
+    }
+
+    [Fact]
+    public void TapOnTheGroundSendsAMoveWithAPathRoundTheBuilding()
+    {
+        // North of the L-shaped building, which stands between it and the tank at origo.
+        Vector3 target = new Vector3(-0.6f, 0f, 1.95f);
+        Vector3 tank = PlayerController.GetPosition();
+        Assert.True(CollisionData.DoesLineCollide(tank.x, tank.z, target.x, target.z));
+        Assert.True(play.Until(() => OnGround(target)));
+
+        Vector3 at = GameController.instance.mainCamera.WorldToScreenPoint(target);
+        play.Do(string.Format(CultureInfo.InvariantCulture, "tap {0:0} {1:0}", at.x, at.y));
+        Assert.True(play.Until(() => play.Sent("move").Length == 2));
+
+        Vector3[] path = PathOf(play.Sent("move")[1]);
+        Assert.True(path.Length > 2);
+        Assert.True(Vector3.Distance(path[0], tank) < 0.01f);
+        Assert.True(Vector3.Distance(path[path.Length - 1], target) < 0.2f);
+        for (int i = 0; i + 1 < path.Length; i++)
+            Assert.False(CollisionData.DoesLineCollide(path[i].x, path[i].z, path[i + 1].x, path[i + 1].z));
+        // The path line and the move marker show where the tank goes.
+        Assert.NotNull(GameObject.Find("Vector path"));
+        GameObject marker = GameObject.Find("MoveTarget");
+        Assert.True(marker.renderer.enabled);
+        Assert.True(Vector3.Distance(marker.transform.position, path[path.Length - 1]) < 0.2f);
+        // The server answers the move by driving the tank along it.
+        Assert.True(play.Until(() => Vector3.Distance(PlayerController.GetPosition(), tank) > 0.1f));
+    }
+
+    [Fact]
+    public void VehicleControllerDrivesTheTankAlongItsPathToItsEnd()
+    {
+        Location location = PlayerController.instance.playerTank.location;
+        Vector3[] path = { new Vector3(-0.4f, 0f, -0.2f), new Vector3(-0.8f, 0f, -0.6f) };
+        string points = string.Join(", ", path.Select(p => Location.UnityToWorld(p)).Select(w => Number(w.x) + ", " + Number(w.y)));
+        // As the server answers a move: the tank's path, in world coordinates.
+        play.server.SendJson("{ \"_cmd\": \"gomodify\", \"_type\": \"cast\", \"_id\": \"100\", \"id\": \"Player Tank\", " +
+                             "\"components\": { \"VehicleController\": { \"movePath\": [" + points + "] } } }");
+
+        Vector3 last = PlayerController.GetPosition();
+        int moved = 0;
+        Assert.True(play.Until(() =>
+        {
+            Vector3 now = Location.WorldToUnity(location.pos);
+            // Never faster than the tank's top speed.
+            Assert.True(Vector3.Distance(now, last) <= PlayerController.instance.playerTank.maxSpeed / 30f + 0.001f);
+            if (now != last) moved++;
+            last = now;
+            // The last correction goes out when the tank stops.
+            return play.Sent("pos_update").Any(u => Convert.ToDouble(u["ppos"]) > 0.99);
+        }));
+        Assert.True(moved > 60);
+        Assert.True(Vector3.Distance(Location.WorldToUnity(location.pos), path[1]) < 0.05f);
+        Scene.Step(30);
+        Assert.True(Vector3.Distance(PlayerController.GetPosition(), path[1]) < 0.05f);
+    }
+
+    [Fact]
+    public void DragTurnsTheCameraByWhatItsSensitivityGives()
+    {
+        GameCamera camera = GameCamera.instance;
+        camera.rotationSensitivity = 1.5f;
+        Vector3 before = camera.transform.position - camera.cameraCenter.position;
+
+        // 200 px to the right in ten moves of 20 px a frame: 20 * 640 / 960 degrees a frame, times the
+        // sensitivity and the gain of so slow a drag, 0.1.
+        play.Do("drag 300 300 500 300");
+        Scene.Step(12);
+
+        Vector3 after = camera.transform.position - camera.cameraCenter.position;
+        double turned = (Math.Atan2(before.z, before.x) - Math.Atan2(after.z, after.x)) * 180.0 / Math.PI;
+        Assert.Equal(10 * 20f * 640f / 960f * 1.5f * 0.1f, turned, 2);
+    }
+}
