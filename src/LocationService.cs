@@ -21,6 +21,7 @@ public class LocationService : MonoBehaviour {
 
     public void Start()
     {
+        StartCoroutine(LocationQuery());
     }
 
     void OnDisable()
