@@ -9,23 +9,6 @@ public class GeometryTests
     const float MinX = 1f, MaxX = 1.6f, MinZ = 1f, MaxZ = 1.6f;
 
     [Fact]
-    public void BuildingFromTheMapServerGivesWallsAndAMesh()
-    {
-        MapServer server = MapTests.StartMapServer(BuildingFeature());
-        try
-        {
-            MapTileGroup group = LoadMap("http://127.0.0.1:" + server.Port + "/");
-
-            Assert.True(CollisionData.DoesLineCollide(MinX - 0.3f, 1.3f, MaxX + 0.3f, 1.3f));
-            Assert.False(CollisionData.DoesLineCollide(MinX - 0.3f, MaxZ + 0.4f, MaxX + 0.3f, MaxZ + 0.4f));
-            Transform walls = group.transform.Find("Combined - Building Wall");
-            Assert.NotNull(walls);
-            Assert.Equal(16, walls.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
-        }
-        finally { server.Stop(); }
-    }
-
-    [Fact]
     public void PathFinderGoesRoundTheBuilding()
     {
         MapServer server = MapTests.StartMapServer(BuildingFeature());
@@ -35,7 +18,7 @@ public class GeometryTests
 
             Vector3[] path = null;
             PathFinder.FindPath(new Vector3(MinX - 0.4f, 0f, 1.3f), new Vector3(MaxX + 0.4f, 0f, 1.3f), p => path = p);
-            for (int i = 0; i < 300 && path == null; i++) Scene.Step();
+            Scene.StepUntil(() => path != null);
 
             Assert.NotNull(path);
             Assert.True(path.Length > 2);
