@@ -19,6 +19,11 @@ public class LODObject : MonoBehaviour
         renderers = GetComponentsInChildren<MeshRenderer>();
     }
 
+    void Start()
+    {
+        LODGrid.instance.props[id] = this;
+    }
+
     public void SetRendering(bool enabled)
     {
         render = enabled;

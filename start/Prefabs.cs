@@ -9,6 +9,7 @@ public static class Prefabs
     public static void Register()
     {
         Tanks.Register();
+        Props.Register();
         Resources.RegisterPrefab("Prefabs/GUI/Options Toggle Element", go =>
         {
             OptionsToggle toggle = go.AddComponent<OptionsToggle>();

@@ -163,10 +163,17 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
+        bool ownMesh;
+
+        /// <summary>The filter's own copy of its mesh, made on first use as Unity does.</summary>
         public Mesh mesh
         {
-            get { if (sharedMesh == null) sharedMesh = new Mesh(); return sharedMesh; }
-            set { sharedMesh = value; }
+            get
+            {
+                if (!ownMesh) { sharedMesh = sharedMesh == null ? new Mesh() : (Mesh)Instantiate(sharedMesh); ownMesh = true; }
+                return sharedMesh;
+            }
+            set { sharedMesh = value; ownMesh = true; }
         }
     }
 
