@@ -211,7 +211,7 @@ public class Outpost : MonoBehaviour {
 	void UpdateGUIState() {
 		switch (_state) {
 			case State.NORMAL :
-				EnableConquerButton(false);	
+				EnableConquerButton(showingGUI);	
 				if (farName != null) {
 					farName.SetColor(farNameColorNormal);
 				}

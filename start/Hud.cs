@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// The in-game HUD under "Ingame GUI Panel": the player's "Health Bar", the five ability buttons
 /// (their AbilityButtonHandler sits on the world, so that the abilities the server adds under the
-/// player's tank reach it) and the PvP info.
+/// player's tank reach it), the target marker and the PvP info.
 /// </summary>
 public static class Hud
 {
@@ -28,6 +28,15 @@ public static class Hud
             ability.buttonCooldownbar.progressBar.Hide(true);
             handler.abilityButtons[i] = ability;
         }
+
+        // The target marker: TargetSelection hides it as it wakes and places it on the screen;
+        // PlayerController hides it when the player's tank goes.
+        AutoSprite marker = Ui.Add<AutoSprite>("Target Selection", panel);
+        marker.renderCamera = Ui.camera;
+        marker.Setup(48f, 48f);
+        marker.gameObject.AddComponent<EZScreenPlacement>().renderCamera = Ui.camera;
+        marker.gameObject.AddComponent<BoxCollider>();
+        marker.gameObject.AddComponent<TargetSelection>();
 
         PVPInfo pvp = Ui.Add<PVPInfo>("PVP Info", panel);
         pvp.ourScoreLabel = Ui.Label("Our Score Label", pvp.transform, -300f, 290f);

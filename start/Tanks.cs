@@ -23,6 +23,8 @@ public static class Tanks
         // Health puts these over the other tanks; the UI camera shows them where the tank is.
         Resources.RegisterPrefab("Prefabs/Healthbar_enemy", HealthBar);
         Resources.RegisterPrefab("Prefabs/Healthbar_friend", HealthBar);
+        // What the tanks' battle brings: shots, explosions, wrecks, outposts, transporters, actions.
+        Battle.Register();
     }
 
     static void BuildTank(GameObject go)

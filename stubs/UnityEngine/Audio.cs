@@ -61,6 +61,14 @@ namespace UnityEngine
         /// <summary>Adds a state of the given length (what an imported clip would bring).</summary>
         public void AddClip(string name, float length) { states[name] = new AnimationState { name = name, length = length }; }
 
+        /// <summary>A copy (for Instantiate) has the same clips, none of them playing.</summary>
+        internal override Component CopyComponent()
+        {
+            var copy = (Animation)base.CopyComponent();
+            foreach (AnimationState s in states.Values) copy.AddClip(s.name, s.length);
+            return copy;
+        }
+
         public bool Play(string name)
         {
             AnimationState s = this[name];
