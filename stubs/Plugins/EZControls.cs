@@ -13,8 +13,6 @@ public struct POINTER_INFO
     public INPUT_EVENT evt;
     /// <summary>The touch's finger id, or -1 for a press made by the start program or a test.</summary>
     public int id;
-    public Vector3 devicePos;
-    public IUIObject targetObj;
 }
 
 public interface IUIObject
@@ -89,34 +87,31 @@ public class AutoSpriteControlBase : SpriteRoot, IUIObject
 
     public void AddInputDelegate(EZInputDelegate del) { inputDelegate += del; }
     public void RemoveInputDelegate(EZInputDelegate del) { inputDelegate -= del; }
-    public void SetInputDelegate(EZInputDelegate del) { inputDelegate = del; }
     public void AddValueChangedDelegate(EZValueChangedDelegate del) { changeDelegate += del; }
-    public void RemoveValueChangedDelegate(EZValueChangedDelegate del) { changeDelegate -= del; }
-    public void SetValueChangedDelegate(EZValueChangedDelegate del) { changeDelegate = del; }
 
     /// <summary>Acts as the user: the pointer goes down on the control (input delegates get PRESS).
     /// False, and nothing happens, when the control is disabled, hidden or inactive.</summary>
-    public bool PointerDown() { return PointerDown(-1, Vector3.zero); }
+    public bool PointerDown() { return PointerDown(-1); }
 
-    public bool PointerDown(int fingerId, Vector3 screenPos)
+    public bool PointerDown(int fingerId)
     {
         if (!IsInteractive) return false;
         pressed = true;
         OnPress();
-        SendInput(POINTER_INFO.INPUT_EVENT.PRESS, fingerId, screenPos);
+        SendInput(POINTER_INFO.INPUT_EVENT.PRESS, fingerId);
         return true;
     }
 
     /// <summary>Acts as the user: the pointer that went down on the control comes up, over it (input
     /// delegates get TAP, then the control acts: a button runs methodToInvoke) or off it (RELEASE_OFF).</summary>
-    public void PointerUp(bool overControl = true) { PointerUp(overControl, -1, Vector3.zero); }
+    public void PointerUp(bool overControl = true) { PointerUp(overControl, -1); }
 
-    public void PointerUp(bool overControl, int fingerId, Vector3 screenPos)
+    public void PointerUp(bool overControl, int fingerId)
     {
         if (!pressed) return;
         pressed = false;
         OnRelease();
-        SendInput(overControl ? POINTER_INFO.INPUT_EVENT.TAP : POINTER_INFO.INPUT_EVENT.RELEASE_OFF, fingerId, screenPos);
+        SendInput(overControl ? POINTER_INFO.INPUT_EVENT.TAP : POINTER_INFO.INPUT_EVENT.RELEASE_OFF, fingerId);
         if (overControl && this != null && controlIsEnabled) OnTap();
     }
 
@@ -141,10 +136,10 @@ public class AutoSpriteControlBase : SpriteRoot, IUIObject
             scriptWithMethodToInvoke.Invoke(methodToInvoke, delay);
     }
 
-    protected void SendInput(POINTER_INFO.INPUT_EVENT evt, int fingerId, Vector3 screenPos)
+    protected void SendInput(POINTER_INFO.INPUT_EVENT evt, int fingerId)
     {
         if (inputDelegate == null) return;
-        var ptr = new POINTER_INFO { evt = evt, id = fingerId, devicePos = screenPos, targetObj = this };
+        var ptr = new POINTER_INFO { evt = evt, id = fingerId };
         inputDelegate(ref ptr);
     }
 }
@@ -182,7 +177,6 @@ public class UIStateToggleBtn : AutoSpriteControlBase
     [SerializeField] int curStateIndex;
 
     public int StateNum { get { return curStateIndex; } }
-    public string StateName { get { return stateNames.Length > 0 ? stateNames[curStateIndex] : ""; } }
 
     /// <summary>Sets the state, wrapping an index past either end.</summary>
     public void SetToggleState(int s)
@@ -225,7 +219,7 @@ public class UISlider : AutoSpriteControlBase
     {
         if (!PointerDown()) return false;
         Value = value;
-        SendInput(POINTER_INFO.INPUT_EVENT.DRAG, -1, Vector3.zero);
+        SendInput(POINTER_INFO.INPUT_EVENT.DRAG, -1);
         Changed();
         PointerUp(true);
         return true;
@@ -253,10 +247,6 @@ public class UITextField : AutoSpriteControlBase
     public string maskingCharacter = "*";
     [SerializeField] string content = "";
 
-    public delegate string ValidationDelegate(UITextField field, string text, ref int insertion);
-    ValidationDelegate validationDelegate;
-
-    public void SetValidationDelegate(ValidationDelegate del) { validationDelegate = del; }
 
     /// <summary>The text as entered (the shown Text is masked for a password field).</summary>
     public string Content
@@ -273,18 +263,13 @@ public class UITextField : AutoSpriteControlBase
     public override string Text { get { return base.Text; } set { Content = value; } }
 
     /// <summary>Acts as the user: taps the field (input delegates get PRESS and TAP), types
-    /// <paramref name="text"/> in place of the content (through the validation delegate, if any), and
+    /// <paramref name="text"/> in place of the content, and
     /// commits it (value-changed delegates and methodToInvoke). False when the field ignored the tap.</summary>
     public bool Type(string text)
     {
         if (!PointerDown()) return false;
         PointerUp(true);
         text = text ?? "";
-        if (validationDelegate != null)
-        {
-            int insertion = text.Length;
-            text = validationDelegate(this, text, ref insertion) ?? "";
-        }
         Content = text;
         Changed();
         return true;

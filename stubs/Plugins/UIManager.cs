@@ -36,12 +36,12 @@ public class UIManager : MonoBehaviour
             if (t.phase == TouchPhase.Began)
             {
                 control = BeganOn(t);
-                if (control != null && control.PointerDown(t.fingerId, t.position)) pressed[t.fingerId] = control;
+                if (control != null && control.PointerDown(t.fingerId)) pressed[t.fingerId] = control;
             }
             else if ((t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled) && pressed.TryGetValue(t.fingerId, out control))
             {
                 pressed.Remove(t.fingerId);
-                if (control != null) control.PointerUp(t.phase == TouchPhase.Ended && IsOver(control, t.position), t.fingerId, t.position);
+                if (control != null) control.PointerUp(t.phase == TouchPhase.Ended && IsOver(control, t.position), t.fingerId);
             }
         }
         foreach (int id in new List<int>(began.Keys))
@@ -52,7 +52,7 @@ public class UIManager : MonoBehaviour
             {
                 AutoSpriteControlBase control = pressed[id];
                 pressed.Remove(id);
-                if (control != null) control.PointerUp(false, id, Vector3.zero);
+                if (control != null) control.PointerUp(false, id);
             }
     }
 

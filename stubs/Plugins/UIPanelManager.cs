@@ -16,9 +16,6 @@ public class UIPanel : UIPanelBase { }
 
 public class UIPanelManager : MonoBehaviour
 {
-    /// <summary>The panel shown at Start; the manager's other panels are dismissed then.</summary>
-    public UIPanelBase initialPanel;
-
     UIPanelBase current;
     readonly Stack<UIPanelBase> history = new Stack<UIPanelBase>();
 
@@ -26,15 +23,6 @@ public class UIPanelManager : MonoBehaviour
 
     /// <summary>The panels under the manager, shown or not.</summary>
     public UIPanelBase[] Panels { get { return GetComponentsInChildren<UIPanelBase>(true); } }
-
-    void Start()
-    {
-        if (initialPanel == null || current != null) return;
-        foreach (UIPanelBase p in Panels)
-            if (p != initialPanel) p.Dismiss();
-        initialPanel.BringIn();
-        current = initialPanel;
-    }
 
     /// <summary>Dismisses the current panel and shows <paramref name="panel"/>, remembering the one before for MoveBack.</summary>
     public void BringIn(UIPanelBase panel)
@@ -46,17 +34,6 @@ public class UIPanelManager : MonoBehaviour
     }
 
     public void BringIn(string panelName) { BringIn(FindPanel(panelName)); }
-    public void BringInImmediate(UIPanelBase panel) { BringIn(panel); }
-    public void BringInImmediate(string panelName) { BringIn(panelName); }
-
-    /// <summary>Dismisses the current panel; no panel is current after.</summary>
-    public void Dismiss()
-    {
-        if (current == null) return;
-        current.Dismiss();
-        history.Push(current);
-        current = null;
-    }
 
     /// <summary>Shows again the panel shown before the current one; false when there is none.</summary>
     public bool MoveBack()

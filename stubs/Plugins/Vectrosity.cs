@@ -23,8 +23,6 @@ public class VectorLine
     public Joins joins;
     public float textureScale;
     public GameObject vectorObject;
-    /// <summary>How many times DrawLine3D has built the line.</summary>
-    public int drawCount;
 
     public VectorLine(string name, Vector3[] points, Material material, float width, LineType lineType, Joins joins)
         : this(name, points, Color.white, material, width, lineType, joins) { }
@@ -58,7 +56,6 @@ public static class Vector
     public static void DrawLine3D(VectorLine line)
     {
         if (line == null) return;
-        line.drawCount++;
         if (line.vectorObject == null) return;
         Camera cam = cam3D != null ? cam3D : Camera.main;
         Transform t = line.vectorObject.transform;

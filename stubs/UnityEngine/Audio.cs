@@ -15,7 +15,6 @@ namespace UnityEngine
         public AudioClip clip;
         public bool playOnAwake = true;
         public bool loop;
-        public bool mute;
         public float volume = 1f, pitch = 1f, minDistance = 1f, maxDistance = 500f;
         public AudioRolloffMode rolloffMode = AudioRolloffMode.Logarithmic;
         float startedAt = -1f;

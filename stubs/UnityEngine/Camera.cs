@@ -11,7 +11,6 @@ namespace UnityEngine
         public int cullingMask = -1;
         public float depth;
         public RenderTexture targetTexture;
-        public Color backgroundColor = Color.black;
 
         public static Camera main
         {

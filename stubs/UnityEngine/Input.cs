@@ -66,9 +66,8 @@ namespace UnityEngine
     {
         public LocationServiceStatus status = LocationServiceStatus.Stopped;
         public LocationInfo lastData;
-        public bool isEnabledByUser = true;
 
-        public void Start() { status = isEnabledByUser ? LocationServiceStatus.Running : LocationServiceStatus.Failed; }
+        public void Start() { status = LocationServiceStatus.Running; }
         public void Stop() { status = LocationServiceStatus.Stopped; }
 
         /// <summary>A new position from the device (the start's GPS command).</summary>

@@ -76,18 +76,6 @@ namespace UnityEngine
             m33 = 1f
         };
 
-        public Matrix4x4 transpose
-        {
-            get
-            {
-                var t = new Matrix4x4();
-                for (int r = 0; r < 4; r++)
-                    for (int c = 0; c < 4; c++)
-                        t[r, c] = this[c, r];
-                return t;
-            }
-        }
-
         // General inverse by cofactors; a singular matrix gives the zero matrix.
         public Matrix4x4 inverse
         {

@@ -69,7 +69,6 @@ namespace UnityEngine
 
         internal virtual void DestroyNow() { destroyed = true; }
 
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static Object[] FindObjectsOfType(Type type)
         {

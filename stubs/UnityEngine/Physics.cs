@@ -23,7 +23,6 @@ namespace UnityEngine
         };
 
         public static int NameToLayer(string layerName) { return System.Array.IndexOf(names, layerName); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Length ? names[layer] : ""; }
     }
 
     public class Collider : Component

@@ -77,7 +77,6 @@ namespace UnityEngine
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
 
         T Get<T>(string key, T fallback) { return properties.TryGetValue(key, out object v) ? (T)v : fallback; }
         public Color GetColor(string name) { return Get(name, Color.white); }
@@ -89,8 +88,6 @@ namespace UnityEngine
         public void SetMatrix(string name, Matrix4x4 value) { properties[name] = value; }
         public Vector2 GetTextureOffset(string name) { return Get(name + "_ST_offset", Vector2.zero); }
         public void SetTextureOffset(string name, Vector2 value) { properties[name + "_ST_offset"] = value; }
-        public Vector2 GetTextureScale(string name) { return Get(name + "_ST_scale", Vector2.one); }
-        public void SetTextureScale(string name, Vector2 value) { properties[name + "_ST_scale"] = value; }
 
         protected override Object CloneObject(Dictionary<Object, Object> map) { return new Material(this); }
     }
@@ -115,15 +112,13 @@ namespace UnityEngine
         public bool isCubemap, useMipMap;
         public RenderTextureFormat format;
         public int depth;
-        bool created;
 
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
         {
             this.width = width; this.height = height; this.depth = depth; this.format = format;
         }
-        public bool Create() { return created = true; }
-        public void Release() { created = false; }
-        public bool IsCreated() { return created; }
+        public bool Create() { return true; }
+        public void Release() { }
         public void DiscardContents() { }
     }
 
@@ -136,7 +131,6 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public Material sharedMaterial;
-        public bool castShadows = true, receiveShadows = true;
         bool ownMaterial;
 
         /// <summary>The renderer's own copy of its material, made on first use as Unity does.</summary>
@@ -150,7 +144,6 @@ namespace UnityEngine
             set { sharedMaterial = value; ownMaterial = true; }
         }
 
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
     }
 
     public class MeshRenderer : Renderer { }
@@ -200,7 +193,6 @@ namespace UnityEngine
         public bool playOnAwake = true;
 
         public bool isPlaying { get { return playing && (loop || Time.time < playedAt + startDelay + duration); } }
-        public bool IsAlive() { return isPlaying; }
         public void Play() { if (!isPlaying) playedAt = Time.time; playing = true; }
         public void Stop() { playing = false; }
         public void Pause() { playing = false; }

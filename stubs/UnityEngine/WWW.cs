@@ -103,7 +103,6 @@ namespace UnityEngine
             }
         }
 
-        public void Unload(bool unloadAllLoadedObjects) { }
     }
 
     /// <summary>Versioned downloads kept under Application.persistentDataPath.</summary>
