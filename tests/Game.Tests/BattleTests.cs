@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -10,31 +9,16 @@ using Xunit;
 /// </summary>
 public class BattleTests : IDisposable
 {
-    readonly MapServer map;
-    readonly Play play;
-    readonly string mapServerUrl = MainLevel.mapServerUrl;
+    readonly Play play = Play.OnTheStartMap();
 
     public BattleTests()
     {
-        string root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "Game.slnx"))) root = Path.GetDirectoryName(root);
-        map = new MapServer(0, Path.Combine(root, "stubs", "Server", "map.json"), null);
-        map.Start();
-        MainLevel.mapServerUrl = "http://127.0.0.1:" + map.Port + "/";
-        play = new Play(DriveTests.StartSession());
-        play.Do("press Login Button");
-        play.Do("type \"Email Field\" tanker@example.com");
-        play.Do("type \"Password Field\" secret1");
-        play.Do("press Registration Button");
-        Assert.True(play.Until(() => ApplicationState.instance.playState == ApplicationState.PlayState.Play && !MapLoading.instance.loading));
         Assert.True(play.Until(() => play.Sent("move").Length == 1 && play.Screen.Contains("label Ability Name 1: CANNON")));
     }
 
     public void Dispose()
     {
         play.Dispose();
-        map.Stop();
-        MainLevel.mapServerUrl = mapServerUrl;
     }
 
     /// <summary>Turns the camera round its centre toward the tank named, as a drag does, until the turret follows.</summary>

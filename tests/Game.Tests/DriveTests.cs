@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -11,21 +10,10 @@ using Xunit;
 /// </summary>
 public class DriveTests : IDisposable
 {
-    readonly MapServer map;
-    readonly Play play;
-    readonly string mapServerUrl = MainLevel.mapServerUrl;
+    readonly Play play = Play.OnTheStartMap();
 
     public DriveTests()
     {
-        map = new MapServer(0, Path.Combine(Root(), "stubs", "Server", "map.json"), null);
-        map.Start();
-        MainLevel.mapServerUrl = "http://127.0.0.1:" + map.Port + "/";
-        play = new Play(StartSession());
-        play.Do("press Login Button");
-        play.Do("type \"Email Field\" tanker@example.com");
-        play.Do("type \"Password Field\" secret1");
-        play.Do("press Registration Button");
-        Assert.True(play.Until(() => ApplicationState.instance.playState == ApplicationState.PlayState.Play && !MapLoading.instance.loading));
         // The tank's first move only tells the server where it stands.
         Assert.True(play.Until(() => play.Sent("move").Length == 1));
     }
@@ -33,21 +21,6 @@ public class DriveTests : IDisposable
     public void Dispose()
     {
         play.Dispose();
-        map.Stop();
-        MainLevel.mapServerUrl = mapServerUrl;
-    }
-
-    static string Root()
-    {
-        string dir = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(dir, "Game.slnx"))) dir = Path.GetDirectoryName(dir);
-        return dir;
-    }
-
-    /// <summary>The start command's session: the map's origo, the player's tank and two enemies.</summary>
-    internal static string StartSession()
-    {
-        return File.ReadAllText(Path.Combine(Root(), "stubs", "Server", "session.json"));
     }
 
     /// <summary>Whether the map's ground collider lies under <paramref name="point"/> yet.</summary>

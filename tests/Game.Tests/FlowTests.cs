@@ -29,7 +29,7 @@ public class FlowTests
     [Fact]
     public void LoginSendsANoncedHashAndShowsTheScreenName()
     {
-        using (var play = new Play(DriveTests.StartSession()))
+        using (var play = new Play(Play.StartSession))
         {
             LogIn(play, "tanker@example.com", "secret1");
             Assert.True(play.Until(() => ApplicationState.instance.screenName == "tanker"));
@@ -84,7 +84,7 @@ public class FlowTests
     [Fact]
     public void NameChangeChecksTheLengthThenSendsTheNewName()
     {
-        using (var play = new Play(DriveTests.StartSession()))
+        using (var play = new Play(Play.StartSession))
         {
             LogIn(play, "tanker@example.com", "secret1");
             Assert.True(play.Until(() => play.Screen.Contains("label Screen Name Label: tanker")));

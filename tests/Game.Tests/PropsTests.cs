@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -11,30 +10,11 @@ using Xunit;
 /// </summary>
 public class PropsTests : IDisposable
 {
-    readonly MapServer map;
-    readonly Play play;
-    readonly string mapServerUrl = MainLevel.mapServerUrl;
-
-    public PropsTests()
-    {
-        string root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "Game.slnx"))) root = Path.GetDirectoryName(root);
-        map = new MapServer(0, Path.Combine(root, "stubs", "Server", "map.json"), null);
-        map.Start();
-        MainLevel.mapServerUrl = "http://127.0.0.1:" + map.Port + "/";
-        play = new Play(DriveTests.StartSession());
-        play.Do("press Login Button");
-        play.Do("type \"Email Field\" tanker@example.com");
-        play.Do("type \"Password Field\" secret1");
-        play.Do("press Registration Button");
-        Assert.True(play.Until(() => ApplicationState.instance.playState == ApplicationState.PlayState.Play && !MapLoading.instance.loading));
-    }
+    readonly Play play = Play.OnTheStartMap();
 
     public void Dispose()
     {
         play.Dispose();
-        map.Stop();
-        MainLevel.mapServerUrl = mapServerUrl;
     }
 
     static string Number(double value)
