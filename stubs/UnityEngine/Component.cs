@@ -125,7 +125,7 @@ namespace UnityEngine
         {
             if (enabledCalled) { enabledCalled = false; Engine.SendEvent(this, "OnDisable"); }
             Engine.StopCoroutines(this, null);
-            Engine.CancelInvokes(this, null);
+            Engine.CancelInvokes(this);
             if (awoken) Engine.SendEvent(this, "OnDestroy");
             destroyed = true;
         }
