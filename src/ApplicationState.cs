@@ -103,15 +103,21 @@ public class ApplicationState : MonoBehaviour
     }
 
     /// <summary>
-    /// A refused login with the saved credentials leads to the login screen.
+    /// A refused login with the saved credentials leads to the login screen, which shows the reason.
     /// </summary>
     private IEnumerator LoginError(IEvent ievent)
     {
         if (playState == PlayState.LoggingIn)
         {
-            GADebug.Warning("Login with the saved credentials failed: " + ((FeralEvent)ievent).data["reason"]);
+            string reason = ((FeralEvent)ievent).data["reason"] as string;
+            GADebug.Warning("Login with the saved credentials failed: " + reason);
             playState = PlayState.LoginMenu;
             GameController.instance.ShowLoginInputScreen();
+            if (reason != null)
+            {
+                GameController.instance.registrationHandler.pleaseWaitLabel.Text = reason;
+                GameController.instance.registrationHandler.pleaseWaitLabel.Hide(false);
+            }
         }
         yield break;
     }

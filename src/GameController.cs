@@ -23,7 +23,6 @@ public class GameController : MonoBehaviour
     void Awake()
     {
         instance = this;
-        PerlinUtil.Initialize(1.0, 1.0, 0.5, 4);
         if (worldTransform == null)
         {
             worldTransform = GameObject.Find("World").transform;

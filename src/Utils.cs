@@ -86,7 +86,7 @@ public static class Utils
 
     public static Vector3 LerpVec3(Vector3 from, Vector3 to, float t)
     {
-        return from + (to - from) * t;
+        return from + (to - from) * Mathf.Clamp01(t);
     }
 
     /// <summary>

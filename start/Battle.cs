@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The battle's prefabs: the shot effect with its explosions, trail and flash, the wreck's fire,
+/// The battle's prefabs: the shot effect with its explosions, trail and flash, the wreck's fire and ash,
 /// the outpost and its stars, the transporter and its label, the air strike that the server's
 /// actions play, and the ability icons. The server names them in "goadd" ("[Effects/ShootEffect]",
 /// "[Outpost]", "[Transporter]", "[Actions/Air Strike]") or the game's components load them. Art is
@@ -46,6 +46,8 @@ public static class Battle
             go.AddComponent<ParticleSystem>().loop = true;
             go.AddComponent<MeshRenderer>();
         });
+        // PlayerController puts it on the player's wreck.
+        Resources.RegisterPrefab("Prefabs/Effects/Ash", go => { });
 
         Resources.RegisterPrefab("Prefabs/Outpost", BuildOutpost);
         // Outpost makes numStars of them and places them over itself on the UI camera.

@@ -9,7 +9,7 @@ using UnityEngine;
 public static class Commands
 {
     public const string Help =
-        "tap X Y | drag X1 Y1 X2 Y2 | pinch X Y FROM TO | key K | press CONTROL | type \"FIELD\" TEXT | gps LAT LNG | screen | quit";
+        "tap X Y | drag X1 Y1 X2 Y2 | pinch X Y FROM TO | key K | press CONTROL | type \"FIELD\" TEXT | slide \"SLIDER\" VALUE | gps LAT LNG | screen | quit";
 
     /// <summary>Runs one command; false when it asks to quit.</summary>
     public static bool Run(string line)
@@ -29,6 +29,7 @@ public static class Commands
                 case "key": Input.QueueKey(w[1]); break;
                 case "press": Press(Rest(line, 1)); break;
                 case "type": Type(Rest(line, 1)); break;
+                case "slide": Slide(Rest(line, 1)); break;
                 case "gps": Input.location.SetPosition(F(w[1]), F(w[2]), 0f, 10f); break;
                 case "screen": Console.Write(Screen()); break;
                 case "quit": return false;
@@ -110,16 +111,33 @@ public static class Commands
         }
     }
 
-    /// <summary>"type NAME TEXT", the name in quotes when it holds spaces: type "Email Field" me@example.com</summary>
-    static void Type(string args)
+    /// <summary>Splits "NAME REST", the name in quotes when it holds spaces, into the name and the rest.</summary>
+    static string Name(string args, out string rest)
     {
         int split = args.StartsWith("\"") ? args.IndexOf('"', 1) + 1 : args.IndexOf(' ');
-        string name = args.Substring(0, split).Trim('"');
-        string text = args.Substring(split).Trim();
+        rest = args.Substring(split).Trim();
+        return args.Substring(0, split).Trim('"');
+    }
+
+    /// <summary>"type NAME TEXT": type "Email Field" me@example.com</summary>
+    static void Type(string args)
+    {
+        string name = Name(args, out string text);
         UITextField field = Find<UITextField>(name);
         if (field != null && !field.Type(text))
         {
             Console.WriteLine(name + " takes no typing now");
+        }
+    }
+
+    /// <summary>"slide NAME VALUE", the value from 0 to 1: slide "Camera Sensitivity Slider" 0.8</summary>
+    static void Slide(string args)
+    {
+        string name = Name(args, out string value);
+        UISlider slider = Find<UISlider>(name);
+        if (slider != null && !slider.Slide(F(value)))
+        {
+            Console.WriteLine(name + " takes no slide now");
         }
     }
 

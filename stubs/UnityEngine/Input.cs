@@ -36,7 +36,7 @@ namespace UnityEngine
             if (queuedKeys.Count > 0) keysDown.Add(queuedKeys.Dequeue());
         }
 
-        internal static void Reset() { touchFrames.Clear(); queuedKeys.Clear(); keysDown.Clear(); current = new Touch[0]; }
+        internal static void Reset() { touchFrames.Clear(); queuedKeys.Clear(); keysDown.Clear(); current = new Touch[0]; location = new LocationService(); }
 
         public static int touchCount { get { return current.Length; } }
         public static Touch[] touches { get { return (Touch[])current.Clone(); } }
@@ -61,19 +61,23 @@ namespace UnityEngine
         public double timestamp;
     }
 
-    /// <summary>The device's GPS: running once started, with the last position the start gave.</summary>
+    /// <summary>The device's GPS: once started, initializing until it has a position from the start, then running
+    /// with the last position the start gave.</summary>
     public class LocationService
     {
         public LocationServiceStatus status = LocationServiceStatus.Stopped;
         public LocationInfo lastData;
+        bool hasFix;
 
-        public void Start() { status = LocationServiceStatus.Running; }
+        public void Start() { status = hasFix ? LocationServiceStatus.Running : LocationServiceStatus.Initializing; }
         public void Stop() { status = LocationServiceStatus.Stopped; }
 
         /// <summary>A new position from the device (the start's GPS command).</summary>
         public void SetPosition(float latitude, float longitude, float altitude, float accuracy)
         {
             lastData = new LocationInfo { latitude = latitude, longitude = longitude, altitude = altitude, horizontalAccuracy = accuracy, timestamp = Time.realtimeSinceStartup };
+            hasFix = true;
+            if (status == LocationServiceStatus.Initializing) status = LocationServiceStatus.Running;
         }
     }
 }

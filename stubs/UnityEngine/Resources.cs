@@ -1,5 +1,5 @@
 // Stand-in for Unity's Resources: assets that the start registers by path, else a blank placeholder of the kind
-// the path's folder names (Prefabs, Audio, Materials, Textures); other paths hold nothing.
+// the path's folder names (Audio, Materials, Textures); other paths, an unregistered prefab among them, hold nothing.
 using System;
 using System.Collections.Generic;
 
@@ -35,7 +35,6 @@ namespace UnityEngine
             if (path.StartsWith("Audio/")) return new AudioClip { name = name };
             if (path.StartsWith("Materials/")) return new Material(Shader.Find("Diffuse")) { name = name };
             if (path.StartsWith("Textures/")) return new Texture2D(1, 1) { name = name };
-            if (path.StartsWith("Prefabs/")) return Engine.BuildAsset(name, go => { });
             return null;
         }
     }

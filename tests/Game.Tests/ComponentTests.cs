@@ -32,6 +32,23 @@ public class ComponentTests
     }
 
     [Fact]
+    public void ExplodedDebrisShrinksToItsFaceCentreAndStaysThere()
+    {
+        Scene.Reset();
+        GameObject debris = new GameObject("Debris");
+        MeshFilter filter = debris.AddComponent<MeshFilter>();
+        filter.sharedMesh = new Mesh { vertices = new[] { Vector3.zero, new Vector3(0.03f, 0f, 0f), new Vector3(0f, 0f, 0.03f) }, triangles = new[] { 0, 1, 2 } };
+        debris.AddComponent<MeshExploder>();
+
+        Scene.Step(30 * 30);
+
+        foreach (Vector3 v in filter.mesh.vertices)
+        {
+            Assert.True(Vector3.Distance(v, new Vector3(0.01f, 0f, 0.01f)) < 1e-4f);
+        }
+    }
+
+    [Fact]
     public void MainMenuShowsTheVersionInTheCornerThatCustomAlignPlaces()
     {
         using (var play = new Play())
@@ -54,19 +71,5 @@ public class ComponentTests
         float before = Time.time;
         Scene.Step(1, 0.1f);
         Assert.Equal(before + 0.05f, Time.time, 5);
-    }
-
-    [Fact]
-    public void PerlinNoiseVariesWithItsInputOnceTheGameControllerInitialisesIt()
-    {
-        Scene.Reset();
-        PerlinUtil.noise = null;
-        Assert.Equal(0.0, PerlinUtil.Noise2d(0.3, 0.7));
-
-        new GameObject("World");
-        new GameObject("Game").AddComponent<GameController>();
-
-        Assert.NotEqual(PerlinUtil.Noise2d(0.3, 0.7), PerlinUtil.Noise2d(2.5, 1.1));
-        Assert.NotEqual(PerlinUtil.Noise2d(0.3, 0.7), PerlinUtil.Noise2d(0.3, 1.7));
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -45,11 +47,18 @@ public class FlowTests
     }
 
     [Fact]
-    public void RefusedLoginShowsItsReason()
+    public void RefusedLoginShowsItsReasonTypedOrSaved()
     {
-        using (var play = new Play("{ \"refuse\": { \"newlogin\": \"Wrong password.\" } }"))
+        const string refuse = "{ \"refuse\": { \"newlogin\": \"Wrong password.\" } }";
+        using (var play = new Play(refuse))
         {
             LogIn(play, "tanker@example.com", "wrong1");
+            Assert.True(play.Until(() => play.Screen.Contains("label Please Wait Label: Wrong password.")));
+        }
+        using (var play = new Play(refuse, sameDevice: true))
+        {
+            play.Do("press Play Button");
+            Assert.True(play.Until(() => play.Screen.Contains("label Title Label: Login")));
             Assert.True(play.Until(() => play.Screen.Contains("label Please Wait Label: Wrong password.")));
         }
     }
@@ -112,6 +121,21 @@ public class FlowTests
             Assert.True(play.Until(() => MapLoading.instance.loading));
             Assert.True(play.Until(() => play.Sent("device_info").Length == 1));
             Assert.True(play.Until(() => ApplicationState.instance.playState == ApplicationState.PlayState.Play));
+        }
+    }
+
+    [Fact]
+    public void GpsPositionIsReportedInPlayAndNothingBeforeIt()
+    {
+        using (var play = Play.OnTheStartMap())
+        {
+            Scene.Step(5 * 30);
+            Assert.Empty(play.Sent("location_update"));
+            play.Do("gps 61.4981 23.7625");
+            Assert.True(play.Until(() => play.Sent("location_update").Length > 0));
+            var update = play.Sent("location_update").Single();
+            Assert.Equal(61.4981f, Convert.ToSingle(update["latitude"]));
+            Assert.Equal(23.7625f, Convert.ToSingle(update["longitude"]));
         }
     }
 }

@@ -81,12 +81,14 @@ public class MapTests : IDisposable
     }
 
     [Fact]
-    public void VersionedBundleLoadsUnderItsVersionAndGivesTheAsset()
+    public void VersionedBundleLoadsUnderItsVersionAndGivesThePrefabThatOnlyItHolds()
     {
         assetDir = Path.Combine(Path.GetTempPath(), "game-tests-assets-" + Guid.NewGuid());
         Directory.CreateDirectory(assetDir);
-        using (ZipArchive zip = ZipFile.Open(Path.Combine(assetDir, "flags.unity3d"), ZipArchiveMode.Create))
-            zip.CreateEntry("flag.png");
+        // A prefab that only the bundle holds, as a goadd of "[Vehicles/Hovercraft]" asks for it.
+        Directory.CreateDirectory(Path.Combine(assetDir, "Prefabs", "Vehicles"));
+        using (ZipArchive zip = ZipFile.Open(Path.Combine(assetDir, "Prefabs", "Vehicles", "Hovercraft.unity3d"), ZipArchiveMode.Create))
+            zip.CreateEntry("Prefabs/Vehicles/Hovercraft.prefab");
         server = new MapServer(0, null, assetDir);
         server.Start();
         Scene.Reset();
@@ -94,7 +96,7 @@ public class MapTests : IDisposable
         new GameObject("AssetBundleManager").AddComponent<AssetBundleManager>();
         object asset = null;
         bool done = false;
-        ResourceSystem.instance.StartCoroutine(ResourceSystem.instance.GetResource("[flags,3:flag]", r => { asset = r; done = true; }));
+        ResourceSystem.instance.StartCoroutine(ResourceSystem.instance.GetResource("[Prefabs/Vehicles/Hovercraft,3]", r => { asset = r; done = true; }));
 
         var watch = Stopwatch.StartNew();
         while (!done && watch.Elapsed.TotalSeconds < 10)
@@ -103,9 +105,9 @@ public class MapTests : IDisposable
             Thread.Sleep(2);
         }
 
-        Assert.True(AssetBundleManager.Instance().IsBundleLoaded("flags", 3));
-        Assert.False(AssetBundleManager.Instance().IsBundleLoaded("flags", 0));
-        Assert.IsType<Texture2D>(asset);
-        Assert.Equal("flag", ((Texture2D)asset).name);
+        Assert.True(AssetBundleManager.Instance().IsBundleLoaded("Prefabs/Vehicles/Hovercraft", 3));
+        Assert.False(AssetBundleManager.Instance().IsBundleLoaded("Prefabs/Vehicles/Hovercraft", 0));
+        Assert.IsType<GameObject>(asset);
+        Assert.Equal("Prefabs/Vehicles/Hovercraft", ((GameObject)asset).name);
     }
 }

@@ -44,8 +44,10 @@ public class MenuTests
     static void OpenGarage(Play play)
     {
         LogIn(play);
+        // The arrows are set when the garage shows, so both tanks are loaded first.
+        Assert.True(play.Until(() => Tank("tank_heavy") != null && Tank("tank_heavy").transform.Find("Model") != null));
         play.Do("press Garage Button");
-        Assert.True(play.Until(() => Text("Tank Name Label") == "Light" && Tank("tank_heavy") != null));
+        Assert.True(play.Until(() => Text("Tank Name Label") == "Light"));
         Assert.Equal("PLAY", Text("Garage Play Button"));
     }
 
@@ -117,6 +119,19 @@ public class MenuTests
             LogIn(play);
             play.Do("press Options Button");
             Assert.Equal(1, GameObject.Find("Ambient Sounds Toggle").GetComponent<UIStateToggleBtn>().StateNum);
+        }
+    }
+
+    [Fact]
+    public void ASlidOptionIsSavedAndApplied()
+    {
+        using (var play = new Play())
+        {
+            LogIn(play);
+            play.Do("press Options Button");
+            play.Do("slide \"Camera Sensitivity Slider\" 0.8");
+            Assert.Equal(0.8f, PlayerPrefs.GetFloat(PlatformOptions.OPTION_SENSITIVITY));
+            Assert.Equal(2.4f, GameCamera.instance.rotationSensitivity, 5);
         }
     }
 

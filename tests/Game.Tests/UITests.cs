@@ -44,21 +44,4 @@ public class UITests
         button.PointerUp();
         Assert.False(tip.tooltip.activeSelf);
     }
-
-    [Fact]
-    public void OptionsSliderStoresItsValueUnderItsKey()
-    {
-        Scene.Reset();
-        OptionsSlider option = Add<OptionsSlider>("Sensitivity row");
-        option.slider = Add<UISlider>("Slider");
-        option.slider.scriptWithMethodToInvoke = option;
-        option.slider.methodToInvoke = "SliderChanged";
-        option.optionName = "TestSliderOption";
-        Scene.Step();
-
-        option.slider.Slide(0.25f);
-        Scene.Step();
-
-        Assert.Equal(0.25f, PlayerPrefs.GetFloat("TestSliderOption"));
-    }
 }
