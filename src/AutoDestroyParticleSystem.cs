@@ -16,7 +16,7 @@ public class AutoDestroyParticleSystem : MonoBehaviour {
 	
 	// Update is called once per frame
 	void Update () {
-		if(!particles.isPlaying)
+		if(particles != null && !particles.isPlaying)
 			Destroy(gameObject);
 	}
 }

@@ -29,7 +29,7 @@ public class CameraIntro : MonoBehaviour {
 		origRot = transform.localRotation;
 		
 		// Generate new positions and rotations
-		newPos = transform.position + new Vector3(0,500.0f,0.0f);
+		newPos = transform.localPosition + new Vector3(0,500.0f,0.0f);
 		
 		// Looks straight down.
 		newRot = Quaternion.LookRotation(new Vector3(0,-1.0f,0));
@@ -55,7 +55,7 @@ public class CameraIntro : MonoBehaviour {
 			yield return null;
 		}
 		cam.fov = fov;
-		// Rotation is not reset here; it has reached origRot by interpolation.
+		transform.localRotation = origRot;
 		transform.localPosition = origPos;
 	}
 	

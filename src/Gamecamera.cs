@@ -160,7 +160,7 @@ public class GameCamera : MonoBehaviour
         farModeAngleToCamera = angleToCamera;
         farModeDefaultAngleToCamera = angleToCamera;
         farModeDefaultTilt = transform.eulerAngles.x;
-        farModeDefaultDistXZ = transform.localPosition.magnitude;
+        farModeDefaultDistXZ = new Vector2(transform.localPosition.x, transform.localPosition.z).magnitude;
         farModeDefaultHeight = transform.position.y;
 
         // Measured to the center's footprint at y = 0, not to the center itself. All later
@@ -262,6 +262,7 @@ public class GameCamera : MonoBehaviour
     {
         shaking = true;
         shakeTime = 0.0f;
+        transform.position -= shake;
         shake = Vector3.zero;
     }
 
@@ -272,6 +273,7 @@ public class GameCamera : MonoBehaviour
     public void KickBack(float amount, float speed)
     {
         kickBackState = KickBackState.PUSHING_BACK;
+        transform.position -= kickBack;
         kickBack = Vector3.zero;
         kickBackSpeed = speed;
         kickBackVelocity = -PlayerController.GetTurretDirection() * kickBackSpeed;

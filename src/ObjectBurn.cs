@@ -32,9 +32,10 @@ public class ObjectBurn : MonoBehaviour {
 		if (smoke == null) {
 			GADebug.Warning("Failed to instantiate Smoke 1.");
 		}
-		
-		smoke.transform.parent = transform;
-		smoke.transform.localPosition = Vector3.zero;
+		else {
+			smoke.transform.parent = transform;
+			smoke.transform.localPosition = Vector3.zero;
+		}
 		
 		// Only vehicles get their meshes deformed.
 		if (GetComponent<VehicleController>() != null) {

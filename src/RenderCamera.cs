@@ -58,6 +58,7 @@ public class RenderCamera : MonoBehaviour
         if (renderTexture != null)
         {
             renderTexture.DiscardContents();
+            Destroy(renderTexture);
         }
 
         foreach (Camera cam in gameCameras)

@@ -10,7 +10,7 @@ public class ResetRotationPerFrame : MonoBehaviour
     {
         if (useInitialRotation)
         {
-            rot = transform.localRotation;
+            rot = transform.rotation;
         }
     }
 

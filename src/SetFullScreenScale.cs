@@ -28,8 +28,10 @@ public class SetFullScreenScale : MonoBehaviour
 		// of the screen.
 		if (relative)
 		{
-			xPixelScale /= Screen.width;
-			yPixelScale /= Screen.height;
+			if (scaleX)
+				xPixelScale /= Screen.width;
+			if (scaleY)
+				yPixelScale /= Screen.height;
 		}
 		transform.localScale = new Vector3(xPixelScale, yPixelScale, 1);
 

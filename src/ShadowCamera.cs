@@ -38,7 +38,11 @@ public class ShadowCamera : MonoBehaviour
 
     void OnDestroy()
     {
-        shadowMapTexture.Release();
+        if (shadowMapTexture != null)
+        {
+            shadowMapTexture.Release();
+            DestroyImmediate(shadowMapTexture);
+        }
     }
 
     void Start()

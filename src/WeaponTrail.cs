@@ -75,6 +75,9 @@ public class WeaponTrail : MonoBehaviour {
 		cylinder.renderer.material.SetTextureOffset("_MainTex", new Vector2(0, lifeTime*3f));
 		
 		if (lived >= lifetime) {
+			// The mesh and material copies made above go with the trail.
+			Destroy(cylinder.mesh);
+			Destroy(cylinder.renderer.material);
 			Destroy(gameObject);	
 		}
 	}

@@ -72,4 +72,41 @@ public class ComponentTests
         Scene.Step(1, 0.1f);
         Assert.Equal(before + 0.05f, Time.time, 5);
     }
+
+    [Fact]
+    public void ExplosionLightFadesOnceAndStaysOut()
+    {
+        Scene.Reset();
+        Light light = new GameObject("Flash").AddComponent<Light>();
+        LightAnimator animator = light.gameObject.AddComponent<LightAnimator>();
+        animator.explosionLightTime = 1f;
+
+        Scene.Step(15);
+        Assert.Equal(10f * Mathf.Sin(0.5f * Mathf.PI), light.intensity, 3);
+        // Half a period later the sine would be at -10, a period later back at 10.
+        Scene.Step(30);
+        Assert.Equal(0f, light.intensity, 3);
+        Scene.Step(30);
+        Assert.Equal(0f, light.intensity, 3);
+    }
+
+    [Fact]
+    public void WeaponTrailTakesItsMeshAndMaterialCopiesWithIt()
+    {
+        Scene.Reset();
+        new GameObject("World");
+        new GameObject("Game").AddComponent<GameController>();
+        Battle.Register();
+        WeaponTrail trail = ((GameObject)Object.Instantiate(Resources.Load("Prefabs/Effects/WeaponTrail"))).GetComponent<WeaponTrail>();
+        trail.endPos = new Vector3(0f, 0f, 10f);
+        Scene.Step();
+        Mesh mesh = trail.cylinder.sharedMesh;
+        Material material = trail.cylinder.renderer.sharedMaterial;
+        Assert.True(mesh != null && material != null);
+
+        Scene.Step(20);
+        Assert.True(trail == null);
+        Assert.True(mesh == null);
+        Assert.True(material == null);
+    }
 }

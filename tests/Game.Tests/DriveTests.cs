@@ -114,4 +114,36 @@ public class DriveTests : IDisposable
         double turned = (Math.Atan2(before.z, before.x) - Math.Atan2(after.z, after.x)) * 180.0 / Math.PI;
         Assert.Equal(10 * 20f * 640f / 960f * 1.5f * 0.1f, turned, 2);
     }
+
+    [Fact]
+    public void DragUpTiltsTheFarCameraInFromItsRadius()
+    {
+        GameCamera camera = GameCamera.instance;
+        // 30 px up in ten moves: 2 * 0.2 degrees of tilt a frame from 45; the radius of 20 shrinks
+        // by 0.4 a degree, and the height rises by 0.4 of what it lost.
+        play.Do("drag 480 300 480 330");
+        Scene.Step(12);
+
+        float tilt = camera.transform.eulerAngles.x;
+        Vector3 offset = camera.transform.position - camera.cameraCenter.position;
+        Assert.Equal(49f, tilt, 3);
+        Assert.Equal(20f - (tilt - 45f) * 0.4f, new Vector2(offset.x, offset.z).magnitude, 3);
+        Assert.Equal(20f + (tilt - 45f) * 0.16f, offset.y, 3);
+    }
+
+    [Fact]
+    public void ShotAgainWhileTheCameraShakesAndKicksLeavesItWhereItWas()
+    {
+        GameCamera camera = GameCamera.instance;
+        Vector3 before = camera.transform.localPosition;
+        // What Shooting does for each shot of the player's.
+        camera.KickBack(1f, 8f);
+        camera.Shake();
+        Scene.Step(3);
+        camera.KickBack(1f, 8f);
+        camera.Shake();
+        Scene.Step(30);
+
+        Assert.True(Vector3.Distance(before, camera.transform.localPosition) < 1e-4f);
+    }
 }
