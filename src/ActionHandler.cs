@@ -179,6 +179,7 @@ public class ActionHandler : MonoBehaviour {
                 timePassed += Time.deltaTime;
                 yield return null;
             }
+            UpdateMovement(ao, 1);
         }
 
         GADebug.Log("Action finished: parent=" + ao.parent.name + " action=" + ao.go.name + " time=" + Time.realtimeSinceStartup, GADebug.Set.ActionHandler);

@@ -100,6 +100,7 @@ public class AssetBundleManager : MonoBehaviour
             {
                 GADebug.Log("AssetBundleManager: Error loading bundle '" + name + "': " + www.error, GADebug.Set.ResourceSystem);
             }
+            www.Dispose();
         }
     }
 

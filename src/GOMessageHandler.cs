@@ -106,6 +106,7 @@ public class GOMessageHandler : MonoBehaviour
 		}
 		string id = GetId((string) data["id"]);
 		GameObject go = GameObject.Find(id);
+		bool existed = go != null;
 		if (go != null)
 		{
 			GADebug.Warning("GoAdd received for an object that already exists! Using existing object. id=" + id);
@@ -117,17 +118,18 @@ public class GOMessageHandler : MonoBehaviour
 		{	
 			string realPrefab = "[Prefabs/" + prefab + "]";
 			object resource = null;
+			bool loaded = false;
 			
 			StartCoroutine(
-				ResourceSystem.instance.GetResource(realPrefab, result => resource = result)
+				ResourceSystem.instance.GetResource(realPrefab, result => { resource = result; loaded = true; })
 			);
 			
-			while (resource == null)
+			while (!loaded)
 			{
 				yield return null;	
 			}
 			
-			go = Instantiate(resource as UnityEngine.Object) as GameObject;
+			go = resource == null ? null : Instantiate(resource as UnityEngine.Object) as GameObject;
 			
 			if (go == null)
 			{
@@ -149,7 +151,10 @@ public class GOMessageHandler : MonoBehaviour
 		// Set parent
 		if (data.ContainsKey("parent") && !HandleParenting((string) data["parent"], ref go))
 		{
-			Destroy(go);
+			if (!existed)
+			{
+				Destroy(go);
+			}
 			yield break;
 		}
 		ProcessComponents(ref go, data);
@@ -497,13 +502,14 @@ public class GOMessageHandler : MonoBehaviour
 		{	
 			string memberName = (string) member.Key;
 			object obj = c;
+			string objName = componentName;
 			
 			string[] tokens = memberName.Split(':');
 			if (tokens.Length > 1)
 			{
 				for (int n = 0; n < tokens.Length-1; n++)
 				{
-					MemberInfo info = GetMemberInfo(componentName, tokens[n]);
+					MemberInfo info = GetMemberInfo(objName, tokens[n]);
 					if (info != null)
 					{
 						switch (info.MemberType)
@@ -518,17 +524,17 @@ public class GOMessageHandler : MonoBehaviour
 								GADebug.Warning("Unknown membertype: " + info.MemberType);
 								break;
 						}
-						componentName = obj.GetType().Name;
+						objName = obj.GetType().Name;
 						memberName = tokens[n+1];
 					}
 					else
 					{
-						GADebug.Warning("Couldn't find a member named " + tokens[n] + " from " + componentName);	
+						GADebug.Warning("Couldn't find a member named " + tokens[n] + " from " + objName);	
 					}
 				}
 			}
 			GADebug.Log("\t\t" + memberName + " : " + member.Value, GADebug.Set.ActionPackages);
-			MemberInfo objInfo = GetMemberInfo(componentName, memberName);
+			MemberInfo objInfo = GetMemberInfo(objName, memberName);
 					
 			SetMemberValue(obj, objInfo, member.Value);	
 		}
@@ -577,7 +583,7 @@ public class GOMessageHandler : MonoBehaviour
 				instObjs.Add(arrObj);
 			}
 			realVal = instObjs.ToArray(type.GetElementType());
-			GADebug.Log("Object value array created. Length=" + (realVal as object[]).Length + " memberName=" + member.Name , GADebug.Set.Action);
+			GADebug.Log("Object value array created. Length=" + (realVal as Array).Length + " memberName=" + member.Name , GADebug.Set.Action);
 		}
 
 		bool isProp = member.MemberType == MemberTypes.Property;
@@ -874,6 +880,7 @@ public class GOMessageHandler : MonoBehaviour
 	public void ActionResponse (string actionId)
 	{
 		List<ActionDependency> resps = actionResponseQueue.FindAll(dep => dep.dependency == actionId);
+		actionResponseQueue.RemoveAll(dep => dep.dependency == actionId);
 		if (resps != null)
 		{
 			foreach (ActionDependency resp in resps)

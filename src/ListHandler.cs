@@ -141,8 +141,8 @@ public class ListHandler : MonoBehaviour {
 					GADebug.Log("Putting "+go+" to "+listGo.name+":"+component+":"+member, GADebug.Set.ListHandler);
 
 					// If no item with afterItemName is in the list, the loop ends without
-					// inserting, so the item is dropped.
-					if (data.afterItemName != null) {
+					// inserting, so the item is added at the end.
+					if (!string.IsNullOrEmpty(data.afterItemName)) {
 						int i = 0;
 						foreach (GameObject listItemGo in array) {
 							if (listItemGo.name == data.afterItemName) {
@@ -152,6 +152,9 @@ public class ListHandler : MonoBehaviour {
 							}
 
 							i++;
+						}
+						if (i == array.Count) {
+							array.Add(go);
 						}
 					}
 					else {
@@ -171,7 +174,7 @@ public class ListHandler : MonoBehaviour {
 				return;
 			}
 
-			if (data.afterItemName != null) {
+			if (!string.IsNullOrEmpty(data.afterItemName)) {
 				// Add message after specific list item
 				GameObject afterItemGo = GameObject.Find(data.afterItemName);
 				if (afterItemGo == null) {

@@ -26,7 +26,7 @@ public class ResourceCache
     private Dictionary<string, CacheFile> cache;
     /// <summary>
     /// Read once when the class loads. Downloads, the index file and everything EraseCache deletes
-    /// all live directly under this path.
+    /// all live under this path, downloads named with a directory or a host in its subdirectories.
     /// </summary>
     private static string dataPath = Application.persistentDataPath;
     /// <summary>
@@ -108,15 +108,15 @@ public class ResourceCache
         {
             totalSize += file.Length;
         }
-        return (int)totalSize;
+        return (int)Math.Min(totalSize, int.MaxValue);
     }
 
     /// <summary>
-    /// Deletes all files in the cache directory.
+    /// Deletes all files in the cache directory and its subdirectories.
     /// </summary>
     public static void EraseCache()
     {
-        string[] fileNames = Directory.GetFiles(dataPath);
+        string[] fileNames = Directory.GetFiles(dataPath, "*", SearchOption.AllDirectories);
         foreach(var file in fileNames)
         {
             File.Delete(file);

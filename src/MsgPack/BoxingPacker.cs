@@ -115,6 +115,7 @@ namespace MsgPack
 			if (t.FullName == "System.String")
 			{
 				writer.Write((string) o);
+				return;
 			}
 			
 			// IDictionary
@@ -159,6 +160,9 @@ namespace MsgPack
 				}
 				return;
 			}
+
+			// Any other type, such as a list, throws rather than writing nothing.
+			throw new NotSupportedException();
 		}
 
 		/// <summary>

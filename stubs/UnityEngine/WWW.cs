@@ -61,6 +61,8 @@ namespace UnityEngine
         public Texture2D texture { get { return new Texture2D(1, 1) { name = Path.GetFileName(url) }; } }
         public AudioClip GetAudioClip(bool threeD) { return new AudioClip { name = Path.GetFileName(url) }; }
         public AssetBundle assetBundle { get { return error == null ? AssetBundle.FromBytes(bytes) : null; } }
+        /// <summary>Releases the downloaded data.</summary>
+        public void Dispose() { bytes = null; }
     }
 
     /// <summary>The stand-in's bundle is a zip archive whose entries name its assets; each asset loads as a

@@ -25,7 +25,7 @@ public class CoreTests
     }
 
     [Fact]
-    public void BoxingPackerRoundTripsANestedMap()
+    public void BoxingPackerRoundTripsANestedMapAndRefusesAList()
     {
         var packer = new MsgPack.BoxingPacker();
         var map = new Dictionary<object, object>
@@ -47,6 +47,7 @@ public class CoreTests
         Assert.Equal("two", path[1]);
         Assert.Equal(3.0, ((object[])path[2])[0]);
         Assert.Equal(300u, ((Dictionary<object, object>)back["inner"])["id"]);
+        Assert.Throws<System.NotSupportedException>(() => packer.Pack(new Dictionary<object, object> { ["ids"] = new List<int> { 1, 2 } }));
     }
 
     [Fact]

@@ -125,6 +125,17 @@ public class FlowTests
     }
 
     [Fact]
+    public void ErasingTheCacheDeletesTheSavedMapTiles()
+    {
+        using (var play = Play.OnTheStartMap())
+        {
+            Assert.True(ResourceCache.GetCacheSize() > 0);
+            ResourceCache.EraseCache();
+            Assert.Equal(0, ResourceCache.GetCacheSize());
+        }
+    }
+
+    [Fact]
     public void GpsPositionIsReportedInPlayAndNothingBeforeIt()
     {
         using (var play = Play.OnTheStartMap())

@@ -150,6 +150,11 @@ public class MenuTests
             }
             Assert.Equal(new[] { "News Header", "News 2", "News 1" }, Enumerable.Range(0, news.Count).Select(i => news.GetItem(i).gameObject.name));
             Assert.Equal("News 2", news.GetItem(1).transform.Find("Text").GetComponent<SpriteText>().Text);
+            // An after-name left unset comes as an empty string: the item goes at the end.
+            play.server.SendJson("{ \"_cmd\": \"goadd\", \"_type\": \"cast\", \"_id\": \"10\", \"id\": \"[GUI/News Item]News 3\", \"parent\": \"Game\"," +
+                " \"components\": { \"ListData\": { \"listName\": \"News List\", \"afterItemName\": \"\" } } }");
+            Assert.True(play.Until(() => news.Count == 4));
+            Assert.Equal("News 3", news.GetItem(3).gameObject.name);
 
             ListHandler.instance.ClearList("News List");
             Assert.Equal(0, news.Count);

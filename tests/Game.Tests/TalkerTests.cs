@@ -86,7 +86,9 @@ public class TalkerTests : IDisposable
         File.WriteAllText(session, @"{ ""events"": [ { ""_cmd"": ""goadd"", ""_type"": ""cast"", ""_id"": ""1"", ""id"": ""Tank7"",
             ""components"": { ""Transform"": { ""localPosition"": [1.5, 2.0, -3.0] },
                               ""ObjectInfo"": { ""rank"": ""Major"", ""isPlayer"": true },
-                              ""ActionData"": { ""duration"": 1500 } } } ] }");
+                              ""ActionData"": { ""duration"": 1500 }, ""ObjectAdder"": { } } },
+            { ""_cmd"": ""gomodify"", ""_type"": ""cast"", ""_id"": ""2"", ""id"": ""Tank7"", ""delay"": 200,
+              ""components"": { ""ObjectAdder"": { ""location:updateTransform"": true, ""id"": ""T7"" } } } ] }");
         Constants.serverPort = StartServer(session).Port;
         File.Delete(session);
         Add<Configuration>("Configuration");
@@ -103,6 +105,10 @@ public class TalkerTests : IDisposable
         Assert.Equal("Major", tank.GetComponent<ObjectInfo>().rank);
         Assert.True(tank.GetComponent<ObjectInfo>().isPlayer);
         Assert.Equal(1500, tank.GetComponent<ActionData>().duration);
+        // A member of a member, then one of the component itself.
+        ObjectAdder adder = tank.GetComponent<ObjectAdder>();
+        Assert.True(Scene.StepUntil(() => adder.location != null && adder.location.updateTransform));
+        Assert.Equal("T7", adder.id);
     }
 
     [Fact]
