@@ -44,7 +44,7 @@ public class AbilityButtonHandler : MonoBehaviour {
 	void AbilityIconUpdated(object abilityObject) {
 		Ability ability = (Ability)abilityObject;
 		
-		if(ability.hasButton) {
+		if(ability.hasButton && abilityButtons[ability.slot].ability == ability) {
 			abilityButtons[ability.slot].SetAbilityIcon(ability);
 		}
 	}
@@ -52,7 +52,7 @@ public class AbilityButtonHandler : MonoBehaviour {
 	void AbilityUseCountUpdated(object abilityObject) {
 		Ability ability = (Ability)abilityObject;
 		
-		if(ability.hasButton) {
+		if(ability.hasButton && abilityButtons[ability.slot].ability == ability) {
 			abilityButtons[ability.slot].SetAmmoLabel();
 			abilityButtons[ability.slot].UpdateButtonState();		
 		}

@@ -359,14 +359,14 @@ public class GarageTanksListManager : MonoBehaviour
 			}
 
 			tanksList.Add( tankInfo );
-			// Every load resets the selection to the first tank, but only the first load shows it;
-			// later tanks stay hidden.
-			currentTankIndex = 0;
 			
 			// Deactivated straight after adding so only one tank is visible at a time.
 			tankInfo.gameObject.SetActiveRecursively(false);
+			// The first load selects and shows the first tank; later tanks stay hidden and the
+			// selection stays where the user browsed.
 			if (tanksList.Count == 1)
 			{
+				currentTankIndex = 0;
 				ShowTank(currentTankIndex);
 			}
 		}
@@ -511,6 +511,10 @@ public class GarageTanksListManager : MonoBehaviour
 				tankCostLabel.SetColor(Color.red);
 				actionButton.SetControlState(UIButton.CONTROL_STATE.DISABLED);
 				actionButton.spriteText.Color = blobColor;
+			}
+			else
+			{
+				actionButton.spriteText.Color = Color.white;
 			}
 			
 			playButton.SetControlState(UIButton.CONTROL_STATE.DISABLED);

@@ -28,6 +28,7 @@ public class PVPInfo : MonoBehaviour {
     { if(_ourCurrentScore!=value)
       {
         StopCoroutine("StartBlinkTeamScore");
+        StopCoroutine("StopBlinkTeamScore");
         StartCoroutine("StartBlinkTeamScore");
       }
       _ourCurrentScore = value; SetVictoryStatus();
@@ -41,6 +42,7 @@ public class PVPInfo : MonoBehaviour {
     set { if(_theirCurrentScore!=value)
           {
             StopCoroutine("StartBlinkEnemyScore");
+            StopCoroutine("StopBlinkEnemyScore");
             StartCoroutine("StartBlinkEnemyScore");
           }    
           _theirCurrentScore = value; SetVictoryStatus(); }
@@ -129,12 +131,15 @@ public class PVPInfo : MonoBehaviour {
   }
   
   /// <summary>
-  /// Re-enabling starts the blink again when under 30 seconds remain, because disabling stops the
-  /// coroutines.
+  /// Re-enabling starts the countdown again while time remains, and the blink when under 30
+  /// seconds remain, because disabling stops the coroutines.
   /// </summary>
   void OnEnable () {
     ourScoreLabel.SetColor(Color.white);
     theirScoreLabel.SetColor(Color.white);
+    
+    if(_roundTime > 0.0f)
+      StartCoroutine("StartCountDown");
     
     if(_roundTime < 30.0f)
       StartCoroutine("StartBlinkTime");

@@ -91,9 +91,8 @@ public class PlayerInfo : MonoBehaviour {
       infoRootObject.SetActiveRecursively( are );
       
       if ( menuTitleLabel != null ) {
-        // The title is the panel name up to its first space; a name with no space gives IndexOf -1
-        // and Substring throws.
-        menuTitleLabel.Text = currentPanel.name.Substring( 0, currentPanel.name.IndexOf(' ')) ;
+        // The title is the panel name up to its first space, or the whole name when it has none.
+        menuTitleLabel.Text = currentPanel.name.Split(' ')[0] ;
       }
       
       previousPanel = currentPanel;

@@ -149,8 +149,15 @@ public class Pointer : MonoBehaviour {
 
 		// Find a tap
 		for(int i = 0; i < touches.Count; i++) {
-			// Indexes UI hits by the position in our list, not the Input touch index.
-			if(UIManager.instance.DidPointerHitUI(i) == false) {
+			// UI hits are indexed by the Input touch index of this finger; a finger gone from Input
+			// has none (-1).
+			int inputIndex = -1;
+			for(int j = 0; j < Input.touchCount; j++) {
+				if(Input.touches[j].fingerId == touches[i].id) {
+					inputIndex = j;
+				}
+			}
+			if(UIManager.instance.DidPointerHitUI(inputIndex) == false) {
 				if(touches[i].state == GameTouchState.RELEASED
 					&& touches[i].pressTime <= TAP_TIME_LIMIT
 					&& touches[i].cumulativeDragDistance < DRAG_LIMIT) {

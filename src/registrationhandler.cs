@@ -133,6 +133,11 @@ public class RegistrationHandler : MonoBehaviour {
 			break;
 		
 		case ScreenType.Login:
+			fieldEmail.Hide(false);
+			inputEmailLabel.Hide(false);
+			fieldPassword.Hide(false);
+			inputPasswordLabel.Hide(false);
+			
 			fieldPlayerName.Hide(true);
 			inputPlayerNameLabel.Hide(true);
 			passwordForgotButton.Hide(false);
@@ -261,7 +266,7 @@ public class RegistrationHandler : MonoBehaviour {
 		}
 		
 		// The buttons stay disabled until WaitForResponse sees waitingForResponse cleared by a
-		// result or error handler.
+		// result or error handler, or gives up waiting.
 		registrationButton.SetControlState(UIButton.CONTROL_STATE.DISABLED);
 		typeChangeButton.SetControlState(UIButton.CONTROL_STATE.DISABLED);
 		passwordForgotButton.SetControlState(UIButton.CONTROL_STATE.DISABLED);
@@ -283,8 +288,7 @@ public class RegistrationHandler : MonoBehaviour {
 			break;
 		}
 		
-		// No code here applies MAX_RESPONSE_WAIT_TIME, so with no reply the wait lasts until a
-		// handler runs.
+		// With no reply the wait ends after MAX_RESPONSE_WAIT_TIME.
 		StartCoroutine(WaitForResponse());
 	}
 	
@@ -353,10 +357,9 @@ public class RegistrationHandler : MonoBehaviour {
 		// while the saved hash stays reusable.
 		dict["passwd"] = FeralUtils.NoncedPassword(passwd, Talker.instance.nonce);
 
-		// Saved before any reply arrives, so a failed login still replaces the stored credentials.
-		PlayerPrefs.SetString("user", fieldEmail.Content);
-		PlayerPrefs.SetString("pass", passwd);
-		PlayerPrefs.Save();
+		// Kept so LoginResponse can store them once the server accepts them.
+		emailName = fieldEmail.Content;
+		hashedPassword = passwd;
 
 		loginEvent.data = dict;
 		Talker.instance.SendMsg(loginEvent);
@@ -365,6 +368,13 @@ public class RegistrationHandler : MonoBehaviour {
 	}
 	
 	private	IEnumerator LoginResponse(IEvent ievent) {
+		// The login with the saved credentials (ApplicationState) is answered here too; only this
+		// screen's own login saves what was typed.
+		if(((FeralEvent)ievent).id == loginEvent.id) {
+			PlayerPrefs.SetString("user", emailName);
+			PlayerPrefs.SetString("pass", hashedPassword);
+			PlayerPrefs.Save();
+		}
 		pleaseWaitLabel.Text = GALocalization.Get("Success.");
 		
 		waitingForResponse = false;
@@ -438,7 +448,8 @@ public class RegistrationHandler : MonoBehaviour {
 	 * -----------------------------*/
 	
 	private IEnumerator WaitForResponse() {
-		while(waitingForResponse) {
+		float waitStart = Time.time;
+		while(waitingForResponse && Time.time - waitStart < MAX_RESPONSE_WAIT_TIME) {
 			yield return null;
 		}
 		

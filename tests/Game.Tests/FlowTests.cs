@@ -50,7 +50,13 @@ public class FlowTests
     public void RefusedLoginShowsItsReasonTypedOrSaved()
     {
         const string refuse = "{ \"refuse\": { \"newlogin\": \"Wrong password.\" } }";
-        using (var play = new Play(refuse))
+        // The credentials were saved by a login that the server accepted.
+        using (var play = new Play())
+        {
+            LogIn(play, "tanker@example.com", "secret1");
+            Assert.True(play.Until(() => PlayerPrefs.GetString("user") == "tanker@example.com"));
+        }
+        using (var play = new Play(refuse, sameDevice: true))
         {
             LogIn(play, "tanker@example.com", "wrong1");
             Assert.True(play.Until(() => play.Screen.Contains("label Please Wait Label: Wrong password.")));
@@ -136,6 +142,32 @@ public class FlowTests
             var update = play.Sent("location_update").Single();
             Assert.Equal(61.4981f, Convert.ToSingle(update["latitude"]));
             Assert.Equal(23.7625f, Convert.ToSingle(update["longitude"]));
+        }
+    }
+
+    [Fact]
+    public void LoginScreenAfterTheNameChangeShowsItsFieldsAndGivesUpOnAnUnansweredLogin()
+    {
+        using (var play = new Play(Play.StartSession))
+        {
+            LogIn(play, "tanker@example.com", "secret1");
+            Assert.True(play.Until(() => play.Screen.Contains("label Screen Name Label: tanker")));
+            play.Do("press Change Name Button");
+            Assert.True(play.Until(() => play.Screen.Contains("label Title Label: Change Name")));
+            GameController.instance.ShowLoginInputScreen();
+            Assert.Contains("field Email Field:", play.Screen);
+            Assert.Contains("field Password Field:", play.Screen);
+
+            // The first login's wait is over; the server then answers no more.
+            Scene.Step(3 * 30);
+            play.server.Stop();
+            play.Do("type \"Email Field\" tanker@example.com");
+            play.Do("type \"Password Field\" secret1");
+            play.Do("press Registration Button");
+            Assert.Contains("label Please Wait Label: Please wait...", play.Screen);
+            Scene.Step(18 * 30);
+            Assert.DoesNotContain("Please Wait Label", play.Screen);
+            Assert.True(GameController.instance.registrationHandler.registrationButton.controlIsEnabled);
         }
     }
 }

@@ -79,6 +79,22 @@ public class MenuTests
     }
 
     [Fact]
+    public void ATankLoadedWhileBrowsingLeavesTheShownOneSelected()
+    {
+        using (var play = new Play(Tanks))
+        {
+            OpenGarage(play);
+            play.Do("press Right Button");
+            play.server.SendJson("{ \"_cmd\": \"goadd\", \"_type\": \"cast\", \"_id\": \"4\", \"id\": \"tank_medium\", \"parent\": \"Garage Tanks\"," +
+                " \"components\": { \"TankInfo\": { \"tankName\": \"Medium\", \"modelName\": \"Garage/Medium Tank\", \"tankCost\": 4000 } } }");
+            Assert.True(play.Until(() => Tank("tank_medium") != null && Tank("tank_medium").transform.Find("Model") != null));
+            play.Do("press Left Button");
+            Assert.Equal("Light", Text("Tank Name Label"));
+            Assert.False(Tank("tank_heavy").activeSelf);
+        }
+    }
+
+    [Fact]
     public void AnUpgradeAsksTheServerAndOneTooDearStaysGreyedOut()
     {
         using (var play = new Play(Tanks))

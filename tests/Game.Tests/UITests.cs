@@ -23,6 +23,67 @@ public class UITests
         info.roundTime = 75.4f;
 
         Assert.Equal("01:15", info.roundTimeLabel.Text);
+
+        // The countdown goes on after the panel is hidden and shown again.
+        info.gameObject.SetActive(false);
+        System.Threading.Thread.Sleep(600);
+        info.gameObject.SetActive(true);
+        Assert.Equal("01:14", info.roundTimeLabel.Text);
+    }
+
+    [Fact]
+    public void MenuTitleIsThePanelNameUpToItsFirstSpace()
+    {
+        Scene.Reset();
+        UIPanelManager menus = Add<UIPanelManager>("Menus");
+        GameObject go = new GameObject("Player Info");
+        go.SetActive(false);
+        PlayerInfo info = go.AddComponent<PlayerInfo>();
+        info.menuPanelManager = menus;
+        info.infoRootObject = new GameObject("Info");
+        info.infoEnabledPanels = new UIPanelBase[0];
+        info.menuTitleLabel = Add<SpriteText>("Title");
+        info.moneyAmountLabel = Add<SpriteText>("Money");
+        info.killAmountLabel = Add<SpriteText>("Kills");
+        go.SetActive(true);
+        Scene.Step();
+
+        foreach (string name in new[] { "Options Panel", "Garage" })
+        {
+            UIPanel panel = Add<UIPanel>(name);
+            panel.transform.parent = menus.transform;
+            menus.BringIn(panel);
+            Scene.Step();
+            Assert.Equal(name.Split(' ')[0], info.menuTitleLabel.Text);
+        }
+    }
+
+    [Fact]
+    public void UseCountOfAnAbilityNotOnItsButtonLeavesTheButtonAlone()
+    {
+        Scene.Reset();
+        AbilityButtonHandler handler = Add<AbilityButtonHandler>("World");
+        for (int i = 0; i < handler.abilityButtons.Length; i++)
+        {
+            handler.abilityButtons[i] = Add<AbilityButton>("Ability Button " + (i + 1));
+        }
+        Ability spare = Add<Ability>("Spare");
+        spare.slot = 2;
+        spare.transform.parent = handler.transform;
+        Scene.Step();
+
+        System.IO.TextWriter output = Debug.output;
+        var log = new System.IO.StringWriter();
+        Debug.output = log;
+        try
+        {
+            spare.useCount = 3;
+        }
+        finally
+        {
+            Debug.output = output;
+        }
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 
     [Fact]
