@@ -357,9 +357,10 @@ public class RegistrationHandler : MonoBehaviour {
 		// while the saved hash stays reusable.
 		dict["passwd"] = FeralUtils.NoncedPassword(passwd, Talker.instance.nonce);
 
-		// Kept so LoginResponse can store them once the server accepts them.
-		emailName = fieldEmail.Content;
-		hashedPassword = passwd;
+		// Saved before any reply arrives, so a failed login still replaces the stored credentials.
+		PlayerPrefs.SetString("user", fieldEmail.Content);
+		PlayerPrefs.SetString("pass", passwd);
+		PlayerPrefs.Save();
 
 		loginEvent.data = dict;
 		Talker.instance.SendMsg(loginEvent);
@@ -368,13 +369,6 @@ public class RegistrationHandler : MonoBehaviour {
 	}
 	
 	private	IEnumerator LoginResponse(IEvent ievent) {
-		// The login with the saved credentials (ApplicationState) is answered here too; only this
-		// screen's own login saves what was typed.
-		if(((FeralEvent)ievent).id == loginEvent.id) {
-			PlayerPrefs.SetString("user", emailName);
-			PlayerPrefs.SetString("pass", hashedPassword);
-			PlayerPrefs.Save();
-		}
 		pleaseWaitLabel.Text = GALocalization.Get("Success.");
 		
 		waitingForResponse = false;

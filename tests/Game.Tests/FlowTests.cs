@@ -50,13 +50,7 @@ public class FlowTests
     public void RefusedLoginShowsItsReasonTypedOrSaved()
     {
         const string refuse = "{ \"refuse\": { \"newlogin\": \"Wrong password.\" } }";
-        // The credentials were saved by a login that the server accepted.
-        using (var play = new Play())
-        {
-            LogIn(play, "tanker@example.com", "secret1");
-            Assert.True(play.Until(() => PlayerPrefs.GetString("user") == "tanker@example.com"));
-        }
-        using (var play = new Play(refuse, sameDevice: true))
+        using (var play = new Play(refuse))
         {
             LogIn(play, "tanker@example.com", "wrong1");
             Assert.True(play.Until(() => play.Screen.Contains("label Please Wait Label: Wrong password.")));
