@@ -25,8 +25,11 @@ public class AIManager : MonoBehaviour {
 	}
 	
 	void OnDestroy() {
-		// Cleared so scripts destroyed after this one see null and skip unregistering.
-		instance = null;
+		// Cleared so scripts destroyed after this one see null and skip unregistering; a second
+		// manager that never became the instance leaves it alone.
+		if(instance == this) {
+			instance = null;
+		}
 	}
 	
 	/**

@@ -80,11 +80,7 @@ public class AIPathFinder : MonoBehaviour {
 				
 				// rework complete!
 				path = null;
-				// Clearing targetObject and targetPos makes each request one-shot; without it
-				// Update would immediately request the same path again.
 				working = false;
-				targetObject = null;
-				targetPos = null;
 			}
 		} else if(targetObject != null) {
 			// Set before FindPath so Update does not start a second request while the callback is
@@ -107,11 +103,16 @@ public class AIPathFinder : MonoBehaviour {
 			}
 						
 			PathFinder.FindPath(transform.position,target,AIPathFindComplete);
+			// Clearing targetObject and targetPos as the path is requested makes each request
+			// one-shot; a target set while it is worked out is requested after it is sent.
+			targetObject = null;
+			targetPos = null;
 			
 		} else if(targetPos != null) {
 			working = true;
 			
 			PathFinder.FindPath(transform.position,Location.WorldToUnity(targetPos),AIPathFindComplete);
+			targetPos = null;
 		}
 	}
 			

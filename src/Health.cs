@@ -18,6 +18,8 @@ public class Health : StatsBase
 	private const float healthBarScale = 2f;
 	
 	private bool hasPlayerController;
+	// The bar's scale before any pulse, so that overlapping pulses all end on it.
+	private Vector3 origScale;
 	
 	/// <summary>
 	/// Own tank uses the fixed scene "Health Bar"; other tanks get a friend or enemy bar prefab
@@ -76,11 +78,15 @@ public class Health : StatsBase
             vehicleController.HealthComponentAdded(this);
 		}
 		
+		if (progressBar != null)
+		{
+			targetValue = progressBar.Value;
+			origScale = progressBar.transform.localScale;
+		}
+		
 		// Base Start runs after the bar is found so the StatsUpdated call it may trigger sets a
 		// target for an existing bar.
 		base.Start();
-		
-		targetValue = progressBar.Value;
 		
 		// Offset is given in render pixels and converted to screen pixels here; LateUpdate
 		// converts the whole position back to render pixels.
@@ -156,8 +162,6 @@ public class Health : StatsBase
 	{
 		if (progressBar == null)
 			yield break;
-		
-		Vector3 origScale = progressBar.transform.localScale;
 		
 		float time = 0f;
 		while (time < healthAnimationTime)

@@ -57,13 +57,13 @@ public class PlayerController : MonoBehaviour {
 		// Get MoveTarget object if we don't have this through editor
 		if(moveTargetIndicator == null) {
 			moveTargetIndicator = GameObject.Find("MoveTarget");
+		}
 			
-			// Store original scale for move target indicator
-			if(moveTargetIndicatorOriginalScale == null) {
-				// Read before Update rescales the marker; Update later dereferences .Value, so
-				// this must be set whenever the marker exists.
-				moveTargetIndicatorOriginalScale = moveTargetIndicator.transform.localScale;
-			}
+		// Store original scale for move target indicator
+		if(moveTargetIndicatorOriginalScale == null && moveTargetIndicator != null) {
+			// Read before Update rescales the marker; Update later dereferences .Value, so
+			// this must be set whenever the marker exists.
+			moveTargetIndicatorOriginalScale = moveTargetIndicator.transform.localScale;
 		}
 
 		// Get reference for VehicleController
@@ -115,7 +115,9 @@ public class PlayerController : MonoBehaviour {
 			vehicle.ShowHUD(true);
 
 			// Disable radar blips
-			vehicle.radarBlips.gameObject.active = false;
+			if(vehicle.radarBlips != null) {
+				vehicle.radarBlips.gameObject.active = false;
+			}
 			if(vehicle.tankMarker != null) {
 				vehicle.tankMarker.active = false;
 			}
@@ -150,8 +152,7 @@ public class PlayerController : MonoBehaviour {
 			int collisionMask = 1 << LayerMask.NameToLayer("Map Inaccurate Collider");
 			collisionMask |= 1 << LayerMask.NameToLayer("Targets");
 
-			// The raycast uses render-space coordinates, but the off-map fallback below uses raw
-			// screen coordinates.
+			// The raycast and the off-map fallback below use render-space coordinates.
 			Vector3 direction = cam.ScreenPointToRay(Pointer.ConvertToRenderSpace((Vector2)tapPosition)).direction;
 		
 			RaycastHit hit = new RaycastHit();
@@ -167,7 +168,7 @@ public class PlayerController : MonoBehaviour {
 				else {
 					// We clicked somewhere outside the map. In this case, decide a destination rather
 					// far away in the direction that the player selected
-					direction = cam.ScreenPointToRay(tapPosition).direction;
+					direction = cam.ScreenPointToRay(Pointer.ConvertToRenderSpace((Vector2)tapPosition)).direction;
 					direction.y = 0.0f;
 					direction.Normalize();
 					// Off-map taps drive 20 units along the flattened view direction, e.g. facing

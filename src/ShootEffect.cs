@@ -15,7 +15,7 @@ public class ShootEffect : MonoBehaviour {
 	void Start() {
 		if (transform.parent == null) {
 			GADebug.Error("ShootEffect: A parent with VehicleController component is required! Effect cancelled.");
-			Destroy(this);
+			Destroy(gameObject);
 			return;
 		}
 		
@@ -23,13 +23,13 @@ public class ShootEffect : MonoBehaviour {
 		
 		if (vehicle == null) {
 			GADebug.Error("ShootEffect: No VehicleController found in parent. Effect cancelled.");
-			Destroy(this);
+			Destroy(gameObject);
 			return;
 		}
 		
 		// hitTarget wins over hitPosition; the position is used only when there is no target.
 		if (hitTarget == null && hitPosition == null) {
-			Destroy(this);
+			Destroy(gameObject);
 			return;
 		}
 		
@@ -46,7 +46,7 @@ public class ShootEffect : MonoBehaviour {
 		}
 		
 		// Only non-player turrets are aimed here.
-		if (transform.parent.GetComponent<PlayerController>() == null) { // If not the player
+		if (transform.parent.GetComponent<PlayerController>() == null && vehicle.turret != null) { // If not the player
 			Vector3 dir = hitPos - transform.parent.position;
 			dir.y = 0; // Make sure that the turret is turned only horizontally
 			dir.Normalize();
@@ -77,7 +77,7 @@ public class ShootEffect : MonoBehaviour {
 		if (prefab != null) {
 			GameObject trail = Instantiate(prefab) as GameObject;
 			WeaponTrail wt = trail.GetComponent<WeaponTrail>();
-			wt.startPos = vehicle.GetComponent<TankTurret>().muzzle.position;
+			wt.startPos = vehicle.GetComponent<TankTurret>() != null ? vehicle.GetComponent<TankTurret>().muzzle.position : vehicle.transform.position;
 			wt.endPos = hitPos;
 		}
 		

@@ -128,7 +128,7 @@ public class Shooting : MonoBehaviour
             o.transform.parent = shooter.transform;
             
             // Camera kickback+shake
-            if(shooter == PlayerController.instance.gameObject)		// If shooter is the player
+            if(PlayerController.instance != null && shooter == PlayerController.instance.gameObject)		// If shooter is the player
             {
                 float dist = Vector3.Distance(GameCamera.instance.transform.position, PlayerController.instance.transform.position);
                 // Kickback grows with camera distance, e.g. 10 m gives 0.05 + 0.2 = 0.25.

@@ -427,11 +427,11 @@ public class VehicleController : MonoBehaviour
 				ShowModel(losToPlayer || (!cameraInFarMode && !GameCamera.instance.IsSwitchingCameraMode()));
 
 				bool showRadarBlips = cameraInFarMode && !losToPlayer;
-				if (showRadarBlips && !radarBlips.isPlaying)
+				if (radarBlips != null && showRadarBlips && !radarBlips.isPlaying)
 				{
 					radarBlips.Play();
 				}
-				else if (!showRadarBlips && radarBlips.isPlaying)
+				else if (radarBlips != null && !showRadarBlips && radarBlips.isPlaying)
 				{
 					radarBlips.Stop();
 				}
@@ -440,7 +440,10 @@ public class VehicleController : MonoBehaviour
 				{
 					// No pings if the tank is visible.
 					recentPositions.Clear();
-					radarBlips.transform.position = transform.position;
+					if (radarBlips != null)
+					{
+						radarBlips.transform.position = transform.position;
+					}
 				}
 			}
 
@@ -497,7 +500,10 @@ public class VehicleController : MonoBehaviour
 		activeColor = ((PlayerController.instance.playerTank.objectInfo.team == objectInfo.team) ? 
 			ownTeamColor : opponentTeamColor);
 
-		radarBlips.startColor = activeColor;
+		if (radarBlips != null)
+		{
+			radarBlips.startColor = activeColor;
+		}
 		if (tankMarker != null)
 		{
 			MeshRenderer markRenderer = tankMarker.GetComponent<MeshRenderer>();
@@ -534,6 +540,11 @@ public class VehicleController : MonoBehaviour
 	public void StopMovement()
 	{
 		accuratePath = null;
+		physicsState.driveState = DriveState.STOPPED;
+		if (dust != null)
+		{
+			dust.enableEmission = false;
+		}
 	}
 
 	public List<Vector3> GetRecentPositions()
@@ -884,7 +895,7 @@ public class VehicleController : MonoBehaviour
 				if (state.velocity.magnitude == 0.0f &&
 					Vector3.Distance(state.position, target) < 0.05f)
 				{
-					if (playerController != null)
+					if (!simulating && playerController != null)
 					{
 						playerController.DestinationReached();
 					}

@@ -68,9 +68,46 @@ public class BattleTests : IDisposable
     public void HealthSetByTheServerMovesTheHealthBar()
     {
         Assert.Contains("bar Health Bar: 1.00", play.Screen);
+        Vector3 scale = GameObject.Find("Health Bar").transform.localScale;
         play.server.SendJson("{ \"_cmd\": \"gomodify\", \"_type\": \"cast\", \"_id\": \"100\", \"id\": \"Player Tank\", " +
                              "\"components\": { \"Health\": { \"amount\": 40.0 } } }");
         Assert.True(play.Until(() => play.Screen.Contains("bar Health Bar: 0.40")));
+        // Drained at 5 a second, in frames of a quarter second, the bar pulses at each fall, each pulse
+        // starting before the last has ended; it ends on its own size.
+        PlayerController.instance.GetComponent<Health>().regen = -5f;
+        Scene.Step(20, 0.25f);
+        PlayerController.instance.GetComponent<Health>().regen = 0f;
+        Scene.Step(10, 0.25f);
+        Assert.Contains("bar Health Bar: 0.15", play.Screen);
+        Assert.Equal(scale, GameObject.Find("Health Bar").transform.localScale);
+    }
+
+    [Fact]
+    public void EnemyWithoutRadarBlipsShowsItsHealthAndTeamColourAtOnce()
+    {
+        play.server.SendJson("{ \"_cmd\": \"goadd\", \"_type\": \"cast\", \"_id\": \"100\", \"id\": \"[Tank]Enemy 3\", \"components\": { " +
+                             "\"Location\": { \"loc\": [60.1676, 24.9485], \"updateTransform\": true }, \"ObjectInfo\": { \"name\": \"Rommel\", \"team\": \"red\" }, " +
+                             "\"VehicleController\": { \"enabled\": false }, \"Health\": { \"amount\": 50.0, \"max\": 100.0 } } }");
+        // Its controller starts once its radar blips are taken away.
+        Assert.True(play.Until(() => GameObject.Find("Enemy 3") != null));
+        VehicleController enemy = GameObject.Find("Enemy 3").GetComponent<VehicleController>();
+        enemy.radarBlips = null;
+        enemy.enabled = true;
+        Scene.Step();
+        Assert.Equal(0.5f, enemy.GetComponent<Health>().progressBar.Value);
+        Assert.True(play.Until(() => enemy.tankMarker.renderer.material.color.Equals(Constants.enemyColor)));
+    }
+
+    [Fact]
+    public void AIPathFinderTargetSetWhileAPathIsWorkedOutGetsItsOwnPath()
+    {
+        // The session's request for a path to the player comes first.
+        Assert.True(play.Until(() => play.Sent("ai_path").Length == 1));
+        AIPathFinder finder = GameObject.Find("Enemy 2").GetComponent<AIPathFinder>();
+        finder.targetObject = GameObject.Find("Enemy 1");
+        Scene.Step();
+        finder.targetPos = Location.UnityToWorld(Vector3.zero);
+        Assert.True(play.Until(() => play.Sent("ai_path").Length == 3));
     }
 
     [Fact]

@@ -61,7 +61,11 @@ public class DriveTests : IDisposable
         Assert.True(Vector3.Distance(path[path.Length - 1], target) < 0.2f);
         for (int i = 0; i + 1 < path.Length; i++)
             Assert.False(CollisionData.DoesLineCollide(path[i].x, path[i].z, path[i + 1].x, path[i + 1].z));
-        // The path line and the move marker show where the tank goes.
+        // The path line and the move marker show where the tank goes; a simulated move that stops
+        // leaves them.
+        Assert.NotNull(GameObject.Find("Vector path"));
+        PlayerController.instance.playerTank.SimulateMovement(tank + new Vector3(0f, 0f, 0.2f));
+        Scene.Step();
         Assert.NotNull(GameObject.Find("Vector path"));
         GameObject marker = GameObject.Find("MoveTarget");
         Assert.True(marker.renderer.enabled);
@@ -96,6 +100,36 @@ public class DriveTests : IDisposable
         Assert.True(Vector3.Distance(Location.WorldToUnity(location.pos), path[1]) < 0.05f);
         Scene.Step(30);
         Assert.True(Vector3.Distance(PlayerController.GetPosition(), path[1]) < 0.05f);
+    }
+
+    [Fact]
+    public void TapAboveTheMapAtHalfRenderSizeDrivesWhereTheCameraLooks()
+    {
+        PlatformOptions.instance.SetInt(PlatformOptions.OPTION_HIGH_RENDER_QUALITY, 0);
+        PlatformOptions.instance.SetRenderCamera();
+        // The top middle of the screen, above the map's horizon.
+        play.Do("tap 480 630");
+        Assert.True(play.Until(() => play.Sent("move").Length == 2));
+
+        Vector3[] path = PathOf(play.Sent("move")[1]);
+        Vector3 went = path[path.Length - 1] - path[0];
+        Vector3 looks = GameController.instance.mainCamera.transform.forward;
+        went.y = looks.y = 0f;
+        Assert.True(Vector3.Angle(went, looks) < 1f);
+    }
+
+    [Fact]
+    public void BurningTankStopsItsMoveSoundAndDust()
+    {
+        VehicleController tank = PlayerController.instance.playerTank;
+        play.Do("tap 480 630");
+        Assert.True(play.Until(() => tank.GetComponent<AudioSource>().isPlaying));
+        play.server.SendJson("{ \"_cmd\": \"gomodify\", \"_type\": \"cast\", \"_id\": \"100\", \"id\": \"Player Tank\", " +
+                             "\"components\": { \"ObjectBurn\": { \"destroyTime\": 30.0 } } }");
+        Assert.True(play.Until(() => tank.GetComponent<ObjectBurn>() != null));
+        Scene.Step();
+        Assert.False(tank.GetComponent<AudioSource>().isPlaying);
+        Assert.False(tank.dust.enableEmission);
     }
 
     [Fact]
