@@ -82,14 +82,14 @@ public class BuildingGenerator : MonoBehaviour
 			outputMeshTopHalf.vertices = dVerticesTopHalf;
 			Vector2[] zUVs = outputMesh.uv;
 			Vector2[] zHUVs = outputMeshTopHalf.uv;
-			for (int i=0; i<zUVs.Length; i++) {
-				if (zUVs[i].y > 0.1f)
-					zUVs[i].y = 1.0f;
-				zUVs[i].x *= 0.1f;
+			for (int i=0; i<zHUVs.Length; i++) {
+				if (zHUVs[i].y > 0.1f)
+					zHUVs[i].y = 1.0f;
+				zHUVs[i].x *= 0.1f;
 
 				// Each wall texture row is 1/16 of the atlas height. Tops are snapped to 1 so the
 				// whole row is used.
-				zUVs[i].y = (zUVs[i].y / 16f) + wallUVOffset;
+				zHUVs[i].y = (zHUVs[i].y / 16f) + wallUVOffset;
 			}
 			outputMesh.uv = zUVs;
 			outputMeshTopHalf.uv = zHUVs;

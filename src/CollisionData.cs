@@ -507,9 +507,18 @@ public class CollisionData : MonoBehaviour {
 		do {
 			float lineX = x1 + dirX * distanceTravelled;
 			float lineZ = z1 + dirZ * distanceTravelled;
-			HashSet<DataRef> entry = GetLineGridEntry (lineX, lineZ);
-			foreach (DataRef dataRef in entry) {
-				lineToCheck.Add (dataRef);
+			// Samples half a cell to each side along x and along z, as the other overload does, so
+			// a cell whose corner the line clips between steps is also visited.
+			for (int i = -1; i < 2; i++)
+			{
+				HashSet<DataRef> entry = GetLineGridEntry (lineX + i * GRID_SQUARE_SIZE / 2, lineZ);
+				foreach (DataRef dataRef in entry) {
+					lineToCheck.Add (dataRef);
+				}
+				entry = GetLineGridEntry (lineX, lineZ + i * GRID_SQUARE_SIZE / 2);
+				foreach (DataRef dataRef in entry) {
+					lineToCheck.Add (dataRef);
+				}
 			}
 			lengthLeft = length - distanceTravelled;
 			distanceTravelled += Mathf.Min (lengthLeft, GRID_SQUARE_SIZE);
@@ -604,7 +613,10 @@ public class CollisionData : MonoBehaviour {
 					// Stops once the column dictionary is emptied and removed, since later y
 					// values would index a removed key.
 					foreach (int y in set) {
-						instance.lineGrid [x].Remove (y);
+						instance.lineGrid [x] [y].RemoveWhere (r => r.tileId == id);
+						if (instance.lineGrid [x] [y].Count == 0) {
+							instance.lineGrid [x].Remove (y);
+						}
 						if (instance.lineGrid [x].Count == 0) {
 							instance.lineGrid.Remove (x);
 							break;
@@ -612,8 +624,8 @@ public class CollisionData : MonoBehaviour {
 					}
 				}
 			}
-			// Grid cells are cleared whole, so any other tile's references in the same cells are
-			// dropped too.
+			// Only this tile's references leave the cells; a cell is dropped once no tile's
+			// references are left in it.
 			instance.tileToLineGrid.Remove (id);
 		}
 		if (instance.lines.ContainsKey (id)) {
@@ -626,7 +638,10 @@ public class CollisionData : MonoBehaviour {
 				if (instance.polygonGrid.ContainsKey (x)) {
 					HashSet<int> set = pair.Value;
 					foreach (int y in set) {
-						instance.polygonGrid [x].Remove (y);
+						instance.polygonGrid [x] [y].RemoveWhere (r => r.tileId == id);
+						if (instance.polygonGrid [x] [y].Count == 0) {
+							instance.polygonGrid [x].Remove (y);
+						}
 						if (instance.polygonGrid [x].Count == 0) {
 							instance.polygonGrid.Remove (x);
 							break;

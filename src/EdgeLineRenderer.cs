@@ -65,7 +65,7 @@ public class EdgeLineRenderer : MonoBehaviour {
 	}
 
 	void CreateLines() {
-		// Two points per edge, in mesh-local coordinates.
+		// Two points per edge, in mesh-local coordinates, each pair drawn as its own segment.
 		Vector3[] linePoints = new Vector3[edges.Count * 2];
 		int li = 0;
 		foreach(Edge e in edges) {
@@ -74,7 +74,7 @@ public class EdgeLineRenderer : MonoBehaviour {
 			linePoints[li++] = v1;
 			linePoints[li++] = v2;
 		}
-		line = new VectorLine("line", linePoints, null, 2.0f, LineType.Continuous, Joins.None);
+		line = new VectorLine("line", linePoints, null, 2.0f, LineType.Discrete, Joins.None);
 		Vector.SetCamera3D(GameController.instance.mainCamera);
 		Vector.DrawLine3D(line);
 		// Parenting with an identity local transform makes the mesh-local points follow this

@@ -247,6 +247,16 @@ public class MapPopulator : MonoBehaviour
 		{
 			tileObjects = new GameObject[gridYSize,gridXSize];
 		}
+		else
+		{
+			// A grid that no ClearMapTiles removed, as after DetachOrigo, goes before it is
+			// overwritten.
+			foreach (GameObject go in tileObjects)
+			{
+				CleanupTile(go);
+			}
+			completionPercentage = 0;
+		}
 
 		// Clockwise spiral out to generate the grid.
 		int absTileX = centerTileX;
@@ -285,8 +295,7 @@ public class MapPopulator : MonoBehaviour
 					twoXUnder += 1;
 					break;
 				case Direction.Down:
-					// Steps by groupXSize, which matches groupYSize only when groups are square.
-					absTileY += groupXSize;
+					absTileY += groupYSize;
 					twoXUnder += 1;
 					break;
 			}
@@ -471,6 +480,12 @@ public class MapPopulator : MonoBehaviour
 
     private void InstantCleanupTile(GameObject go)
     {
+        // Already destroyed by an earlier ClearMapTiles?
+        if (go == null)
+        {
+            return;
+        }
+
         // Remove combined meshes.
         MeshFilter[] filters = go.GetComponentsInChildren<MeshFilter>();
         foreach (MeshFilter filter in filters)

@@ -37,9 +37,8 @@ public class MapServerNotifier : MonoBehaviour
         {
             yield return new WaitForSeconds(1.0f);
 
-			// Tiles are sent only in batches of more than five, so up to five can wait
-			// indefinitely.
-			if (notifyTiles.Count > 5)
+			// The tiles added since the last send go out together, once a second.
+			if (notifyTiles.Count > 0)
 			{
             	SendNotify();
 			}

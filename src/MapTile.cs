@@ -57,8 +57,9 @@ public class MapTile : MonoBehaviour
 
     public float completionPercentage = 0;
 
-    // Make a coroutine wait for www to finish in another thread.
-    private bool wwwFinished;
+    // Make a coroutine wait for www to finish in another thread. False only while this tile holds
+    // a download slot.
+    private bool wwwFinished = true;
 
     /// <summary>
     /// Written by a pool thread and read after the flag is set.
@@ -81,8 +82,6 @@ public class MapTile : MonoBehaviour
 			GADebug.Error("MapTile must be a child of MapTileGroup!");
 			yield break;
 		}
-
-        wwwFinished = false;
 
 		geometry = gameObject.AddComponent<Geometry>();
 
@@ -153,6 +152,7 @@ public class MapTile : MonoBehaviour
         }
 
         wwwThreadCount++;
+        wwwFinished = false;
         yield return null;
 
         geometry.tileX = tileX;
@@ -167,15 +167,14 @@ public class MapTile : MonoBehaviour
         yield return StartCoroutine(ResourceSystem.instance.cache.LoadFromCacheOrDownload(url, Configuration.cfg.enableMapCache, delegate(object result) { bytes = (byte[])result; }, delegate(string result) { error = result; }, true, Configuration.cfg.enableMapCache));
 
 
-		// This path keeps the download slot taken, since wwwFinished stays false until OnDestroy.
+        wwwThreadCount--;
+        wwwFinished = true;
+
 		if (bytes == null)
 		{
 		    GADebug.Error("bytes = null");
 			yield break;
 		}
-
-        wwwThreadCount--;
-        wwwFinished = true;
 
         transform.parent.parent.GetComponent<MapPopulator>().downloadedBytes += bytes.Length;
 
@@ -268,6 +267,15 @@ public class MapTile : MonoBehaviour
 		
 		Timing.End("Decompress");
 
+		// Data that fails to decompress gives no tile, and the deserialize slot is released.
+		if (uncompressed == null)
+		{
+			GADebug.Error("Map tile failed to decompress. tileX=" + tileX + " tileY=" + tileY + " url=" + url);
+			deserializeInProcess = false;
+			numDeserializeProcesses--;
+			yield break;
+		}
+
         GADebug.Log("Downloaded " + bytes.Length + " bytes. CompressRatio=" + (int)(((float)bytes.Length/(float)uncompressed.Length)*100) + "% tileX=" + tileX + " tileY=" + tileY + " url=" + url, GADebug.Set.Map);	
 
 		object data = null;
@@ -295,17 +303,20 @@ public class MapTile : MonoBehaviour
 
 		Timing.End("Deserialize");
 
-		// Returning here leaves the deserialize slot taken until OnDestroy releases it.
+		// Returning here releases the deserialize slot first, so waiting tiles go on.
 		if (data == null)
 		{
 			GADebug.Error("Map tile failed to fill data! data==null.");
+			deserializeInProcess = false;
+			numDeserializeProcesses--;
 			yield break;
 		}
 		
 		if (!(data is object[]))
 		{
 			GADebug.Error("Map server game erroneous data: Cannot cast to array! datatype=" + data.GetType() + " url=" + url);
-			 
+			deserializeInProcess = false;
+			numDeserializeProcesses--;
 			yield break;
 		}
 		object[] polyList = (object[])data;
@@ -328,29 +339,36 @@ public class MapTile : MonoBehaviour
 
     private void UncompressCallback(object data)
     {
-		// Without progress update.
-		if (deflateBufferSize <= 0)
+		try
 		{
-			// Runs on a pool thread, so it must not touch Unity objects.
-			uncompressed = GZipStream.UncompressBuffer(((byte[])data));
-		}
-		else
-		{
-			// With progress update.
-			byte[] buffer = new byte[deflateBufferSize];
-			GZipStream gzipStream = new GZipStream(new MemoryStream(((byte[])data)), CompressionMode.Decompress, false);
-			MemoryStream outStream = new MemoryStream();
+			// Without progress update.
+			if (deflateBufferSize <= 0)
+			{
+				// Runs on a pool thread, so it must not touch Unity objects.
+				uncompressed = GZipStream.UncompressBuffer(((byte[])data));
+			}
+			else
+			{
+				// With progress update.
+				byte[] buffer = new byte[deflateBufferSize];
+				GZipStream gzipStream = new GZipStream(new MemoryStream(((byte[])data)), CompressionMode.Decompress, false);
+				MemoryStream outStream = new MemoryStream();
 
-			int bytesRead;
-            while ((bytesRead = gzipStream.Read(buffer, 0, deflateBufferSize)) != 0)
-	        {
-	            outStream.Write(buffer, 0, bytesRead);
+				int bytesRead;
+	            while ((bytesRead = gzipStream.Read(buffer, 0, deflateBufferSize)) != 0)
+		        {
+		            outStream.Write(buffer, 0, bytesRead);
 
-                // Yield is done by Sleep, which is a bit schmutzi.
-                Thread.Sleep(10);
-	        }
+	                // Yield is done by Sleep, which is a bit schmutzi.
+	                Thread.Sleep(10);
+		        }
             
-            uncompressed = outStream.ToArray();
+	            uncompressed = outStream.ToArray();
+			}
+		}
+		catch (Exception)
+		{
+			// Corrupt or truncated data leaves uncompressed null.
 		}
 
 		uncompressionDone = true;
@@ -358,9 +376,17 @@ public class MapTile : MonoBehaviour
 
     private void BoxingCallback(object data)
     {
-    	// Unpacks on a pool thread; the flag is set after the result is stored.
+    	// Unpacks on a pool thread; the flag is set after the result is stored, or with a null
+    	// result when the data is not MessagePack.
     	MsgPack.BoxingPacker packer = new MsgPack.BoxingPacker(10, -1);
-		boxingData = packer.Unpack((byte[])data);
+		try
+		{
+			boxingData = packer.Unpack((byte[])data);
+		}
+		catch (Exception)
+		{
+			boxingData = null;
+		}
 
 		boxingDone = true;
     }

@@ -32,11 +32,12 @@ public class ObjectLOD : MonoBehaviour {
     }
 
     private IEnumerator LODUpdate() {
-        bool prevEnabled = false;
+        // Renderers start enabled, so the first check far away hides them.
+        bool prevEnabled = true;
 
         while (true) {
             var mainCamera = GameController.instance.mainCamera;
-            var dist = (mainCamera.transform.position - (gameObject.transform.parent.position + origo)).sqrMagnitude;
+            var dist = (mainCamera.transform.position - origo).sqrMagnitude;
 
             // A value of 9 or more means d² ≤ 2·LODDistance², about 22.6 units with the default of
             // 16.

@@ -96,9 +96,10 @@ public class PolygonCollider
                     finalY = iY;
 
                     smallestDistance = (iX - x) * (iX - x) + (iY - y) * (iY - y);
-                } else if ((iX - x) * (iX - x) + (iY - y) * (iY - y) > smallestDistance) {
+                } else if ((iX - x) * (iX - x) + (iY - y) * (iY - y) < smallestDistance) {
                     finalX = iX;
                     finalY = iY;
+                    smallestDistance = (iX - x) * (iX - x) + (iY - y) * (iY - y);
                 }
 			}
         }

@@ -21,6 +21,8 @@ public class RoadName : MonoBehaviour {
 	}
 	
 	private void Start () {
-		roadLabel.transform.localScale = Vector3.zero;
+		if(roadLabel != null) {
+			roadLabel.transform.localScale = Vector3.zero;
+		}
 	}
 }

@@ -63,6 +63,8 @@ public class MapTests : IDisposable
         Assert.True(CollisionData.DoesLineCollide(0.7f, 1.3f, 1.9f, 1.3f));
         Assert.False(CollisionData.DoesLineCollide(0.7f, -0.5f, 1.9f, -0.5f));
         Assert.NotNull(CombinedMesh(group, "Building Wall"));
+        // The wall's texture coordinates lie in its row of the atlas (1/16 high, at most 7/16 up).
+        Assert.All(CombinedMesh(group, "Building Wall").uv, uv => Assert.InRange(uv.y, 0f, 0.5f));
         Assert.NotNull(CombinedMesh(group, "Park"));
         Assert.NotNull(CombinedMesh(group, "Road"));
     }
@@ -78,6 +80,115 @@ public class MapTests : IDisposable
         Assert.Null(CombinedMesh(group, "Park"));
         Assert.Null(CombinedMesh(group, "Building Wall"));
         Assert.False(CollisionData.DoesLineCollide(-0.9f, 0f, 5f, 0f));
+    }
+
+    [Fact]
+    public void TilesWithBrokenDataLeaveTheirSlotsToTheOthers()
+    {
+        assetDir = Path.Combine(Path.GetTempPath(), "game-tests-assets-" + Guid.NewGuid());
+        Vector2 tile = MapTile.LatLngToTilePos(GeometryTests.Origo.x, GeometryTests.Origo.y);
+        int x = (int)tile.x, y = (int)tile.y;
+        // A gzip header over a deflate block of no known type, MessagePack cut short, nil and a string, round a tile
+        // of the asset host's 404 (an ocean).
+        Tile(x, y, new byte[] { 0x1F, 0x8B, 8, 0, 0, 0, 0, 0, 0, 0xFF, 0x07, 0, 0, 0 });
+        Tile(x + 1, y, new byte[] { 0x92, 0x01 });
+        Tile(x - 1, y, new byte[] { 0xC0, 0xC0 });
+        Tile(x, y + 1, new byte[] { 0xA1, 0x78 });
+        server = new MapServer(0, null, assetDir);
+        server.Start();
+
+        GeometryTests.LoadMap("http://127.0.0.1:" + server.Port + "/assets/", 1);
+
+        Assert.Equal(0, MapTile.numDeserializeProcesses);
+        Assert.Equal(0, MapTile.wwwThreadCount);
+    }
+
+    void Tile(int x, int y, byte[] data)
+    {
+        Directory.CreateDirectory(Path.Combine(assetDir, x.ToString()));
+        File.WriteAllBytes(Path.Combine(assetDir, x.ToString(), y + ".msgpack"), data);
+    }
+
+    [Fact]
+    public void ClearedOrDetachedMapLeavesOnlyTheNewGrid()
+    {
+        server = new MapServer(0, null, null);
+        server.Start();
+        GeometryTests.LoadMap("http://127.0.0.1:" + server.Port + "/", 1);
+        MapPopulator map = MapPopulator.instance;
+
+        map.ClearMapTiles();
+        Scene.Step();
+        map.ChangePlace(GeometryTests.Origo.x, GeometryTests.Origo.y);
+        Scene.Step(2);
+        // Detached while the new tiles wait for their downloads, then placed again.
+        map.DetachOrigo();
+        Scene.Step();
+        map.gameObject.AddComponent<Location>().SetLocation(GeometryTests.Origo.x, GeometryTests.Origo.y);
+
+        Assert.True(Scene.StepUntil(() => map.completionPercentage >= 100f));
+        Assert.Equal(9, map.GetComponentsInChildren<MapTileGroup>().Length);
+        Assert.Equal(0, MapTile.wwwThreadCount);
+    }
+
+    [Fact]
+    public void AFewLoadedTilesReachTheGameServer()
+    {
+        // The map loads the one tile round origo and no more.
+        using (var play = new Play("{ \"events\": [" +
+            "{ \"_cmd\": \"gomodify\", \"_type\": \"cast\", \"_id\": \"1\", \"id\": \"Map\", \"components\": { \"MapPopulator\": { \"numGroups\": 0 } } }," +
+            "{ \"_cmd\": \"goadd\", \"_type\": \"cast\", \"_id\": \"2\", \"id\": \"Map\", \"components\": { \"Location\": { \"loc\": [60.1678, 24.948] } } } ] }"))
+        {
+            play.Do("press Login Button");
+            play.Do("type \"Email Field\" tanker@example.com");
+            play.Do("type \"Password Field\" secret1");
+            play.Do("press Registration Button");
+
+            Assert.True(play.Until(() => play.Sent("event_tiles_notify").Length > 0));
+            var tiles = (object[])play.Sent("event_tiles_notify")[0]["tiles"];
+            Assert.Equal(18654, Convert.ToInt32(((System.Collections.Generic.Dictionary<object, object>)Assert.Single(tiles))["x"]));
+        }
+    }
+
+    [Fact]
+    public void RoadWithoutALabelStarts()
+    {
+        Scene.Reset();
+        TextWriter output = UnityEngine.Debug.output;
+        var log = new StringWriter();
+        UnityEngine.Debug.output = log;
+        try
+        {
+            new GameObject("Road").AddComponent<RoadName>().roadName = "Pohjoisesplanadi";
+            Scene.Step();
+        }
+        finally { UnityEngine.Debug.output = output; }
+        Assert.DoesNotContain("Exception", log.ToString());
+    }
+
+    [Fact]
+    public void ObjectLODMeasuresFromWhereItsObjectsLie()
+    {
+        Scene.Reset();
+        new GameObject("World");
+        Camera cam = new GameObject("Camera").AddComponent<Camera>();
+        new GameObject("GameController").AddComponent<GameController>().mainCamera = cam;
+        // A group under a parent away from the world origin, with its mesh at the origin.
+        GameObject group = new GameObject("Group");
+        group.transform.parent = new GameObject("Map").transform;
+        group.transform.parent.position = new Vector3(100f, 0f, 0f);
+        GameObject mesh = new GameObject("Combined", typeof(MeshRenderer));
+        ObjectLOD lod = group.AddComponent<ObjectLOD>();
+        lod.AddObject(mesh);
+        cam.transform.position = new Vector3(0f, 10f, 0f);
+
+        lod.StartLOD();
+        Scene.Step(35);
+        Assert.True(mesh.renderer.enabled);
+
+        cam.transform.position = new Vector3(0f, 10f, 100f);
+        Scene.Step(35);
+        Assert.False(mesh.renderer.enabled);
     }
 
     [Fact]
