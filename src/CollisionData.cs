@@ -515,9 +515,12 @@ public class CollisionData : MonoBehaviour {
 				foreach (DataRef dataRef in entry) {
 					lineToCheck.Add (dataRef);
 				}
-				entry = GetLineGridEntry (lineX, lineZ + i * GRID_SQUARE_SIZE / 2);
-				foreach (DataRef dataRef in entry) {
-					lineToCheck.Add (dataRef);
+				if (i != 0)
+				{
+					entry = GetLineGridEntry (lineX, lineZ + i * GRID_SQUARE_SIZE / 2);
+					foreach (DataRef dataRef in entry) {
+						lineToCheck.Add (dataRef);
+					}
 				}
 			}
 			lengthLeft = length - distanceTravelled;

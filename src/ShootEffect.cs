@@ -73,15 +73,15 @@ public class ShootEffect : MonoBehaviour {
 			}
 		}
 		
+		TankTurret turret = vehicle.GetComponent<TankTurret>();
+		
 		prefab = ResourceSystem.Load("Prefabs/Effects/WeaponTrail");
 		if (prefab != null) {
 			GameObject trail = Instantiate(prefab) as GameObject;
 			WeaponTrail wt = trail.GetComponent<WeaponTrail>();
-			wt.startPos = vehicle.GetComponent<TankTurret>() != null ? vehicle.GetComponent<TankTurret>().muzzle.position : vehicle.transform.position;
+			wt.startPos = turret != null ? turret.muzzle.position : vehicle.transform.position;
 			wt.endPos = hitPos;
 		}
-		
-		TankTurret turret = vehicle.GetComponent<TankTurret>();
 		
 		if (turret != null) {		
 			turret.ShowMuzzleFire();
