@@ -154,16 +154,12 @@ public class MapTests : IDisposable
     public void RoadWithoutALabelStarts()
     {
         Scene.Reset();
-        TextWriter output = UnityEngine.Debug.output;
-        var log = new StringWriter();
-        UnityEngine.Debug.output = log;
-        try
+        string log = Scene.Logged(() =>
         {
             new GameObject("Road").AddComponent<RoadName>().roadName = "Pohjoisesplanadi";
             Scene.Step();
-        }
-        finally { UnityEngine.Debug.output = output; }
-        Assert.DoesNotContain("Exception", log.ToString());
+        });
+        Assert.DoesNotContain("Exception", log);
     }
 
     [Fact]

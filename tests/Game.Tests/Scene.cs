@@ -45,6 +45,17 @@ public static class Scene
         return true;
     }
 
+    /// <summary>What the engine logs while <paramref name="action"/> runs.</summary>
+    public static string Logged(Action action)
+    {
+        System.IO.TextWriter output = Debug.output;
+        var log = new System.IO.StringWriter();
+        Debug.output = log;
+        try { action(); }
+        finally { Debug.output = output; }
+        return log.ToString();
+    }
+
     public static int FreePort()
     {
         var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);

@@ -72,18 +72,7 @@ public class UITests
         spare.transform.parent = handler.transform;
         Scene.Step();
 
-        System.IO.TextWriter output = Debug.output;
-        var log = new System.IO.StringWriter();
-        Debug.output = log;
-        try
-        {
-            spare.useCount = 3;
-        }
-        finally
-        {
-            Debug.output = output;
-        }
-        Assert.DoesNotContain("Exception", log.ToString());
+        Assert.DoesNotContain("Exception", Scene.Logged(() => spare.useCount = 3));
     }
 
     [Fact]
