@@ -184,11 +184,11 @@ public class Outpost : MonoBehaviour {
 			// Stars are centred on the outpost: 3 stars at spacing 20 sit at x-20, x and x+20.
 			float firstStarX = (screenPos.x + (stars.Count - 1) * -0.5f * STAR_DISTANCE);
 			for (int i = 0; i < stars.Count; ++i) {
-				stars[i].screenPos = new Vector3(firstStarX + i * STAR_DISTANCE, (float)screenPos.y + STAR_VERTICAL_OFFSET, 0.0f);
+				stars[i].screenPos = new Vector3(firstStarX + i * STAR_DISTANCE, screenPos.y + STAR_VERTICAL_OFFSET, 0.0f);
 				stars[i].PositionOnScreen();
 			}
 			
-			nameText.screenPos = (Vector3)screenPos + new Vector3(0, NAME_VERTICAL_OFFSET, 0);
+			nameText.screenPos = screenPos + new Vector3(0, NAME_VERTICAL_OFFSET, 0);
 			nameText.PositionOnScreen();
 			
 			if (Input.GetKeyDown("c")) {

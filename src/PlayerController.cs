@@ -153,7 +153,7 @@ public class PlayerController : MonoBehaviour {
 			collisionMask |= 1 << LayerMask.NameToLayer("Targets");
 
 			// The raycast and the off-map fallback below use render-space coordinates.
-			Vector3 direction = cam.ScreenPointToRay(Pointer.ConvertToRenderSpace((Vector2)tapPosition)).direction;
+			Vector3 direction = cam.ScreenPointToRay(Pointer.ConvertToRenderSpace(tapPosition)).direction;
 		
 			RaycastHit hit = new RaycastHit();
 			bool targetHit = Physics.Raycast(cam.transform.position, direction, out hit, Mathf.Infinity, collisionMask);
@@ -168,7 +168,7 @@ public class PlayerController : MonoBehaviour {
 				else {
 					// We clicked somewhere outside the map. In this case, decide a destination rather
 					// far away in the direction that the player selected
-					direction = cam.ScreenPointToRay(Pointer.ConvertToRenderSpace((Vector2)tapPosition)).direction;
+					direction = cam.ScreenPointToRay(Pointer.ConvertToRenderSpace(tapPosition)).direction;
 					direction.y = 0.0f;
 					direction.Normalize();
 					// Off-map taps drive 20 units along the flattened view direction, e.g. facing
