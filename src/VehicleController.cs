@@ -166,8 +166,7 @@ public class VehicleController : MonoBehaviour
 	{
 		set
 		{
-			Vector3 unityTarget = Location.WorldToUnity(value);
-			moveTarget = unityTarget;
+			moveTarget = Location.WorldToUnity(value);
 		}
 	}
 
@@ -493,12 +492,8 @@ public class VehicleController : MonoBehaviour
 			yield return new WaitForSeconds(0.25f);
 		}
 
-		Color ownTeamColor = Constants.teamColor;
-		Color opponentTeamColor = Constants.enemyColor;
-		Color activeColor = Color.black;
-
-		activeColor = ((PlayerController.instance.playerTank.objectInfo.team == objectInfo.team) ? 
-			ownTeamColor : opponentTeamColor);
+		Color activeColor = ((PlayerController.instance.playerTank.objectInfo.team == objectInfo.team) ? 
+			Constants.teamColor : Constants.enemyColor);
 
 		if (radarBlips != null)
 		{
