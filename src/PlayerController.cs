@@ -214,11 +214,11 @@ public class PlayerController : MonoBehaviour {
 					newDir.y = 0;
 					// Angle of the camera-to-centre direction from +X in degrees (57.29578 =
 					// 180/pi); Acos only gives 0..180, so negative z is mirrored below.
-					float a = Mathf.Acos(Vector3.Dot(new Vector3(1,0,0), newDir.normalized)) * 57.29578f;
+					float cameraAngle = Mathf.Acos(Vector3.Dot(new Vector3(1,0,0), newDir.normalized)) * 57.29578f;
 					if(newDir.z < 0) {
-						a = 360 - a;
+						cameraAngle = 360 - cameraAngle;
 					}
-					GameCamera.instance.transform.RotateAround(GameCamera.instance.cameraCenter.position, Vector3.up, -(angle - a));
+					GameCamera.instance.transform.RotateAround(GameCamera.instance.cameraCenter.position, Vector3.up, -(angle - cameraAngle));
 				}
 
 				Dictionary<object, object> data = new Dictionary<object, object>();
