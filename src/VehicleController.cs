@@ -836,11 +836,11 @@ public class VehicleController : MonoBehaviour
 
 			case DriveState.DRIVE_STRAIGHT:
 				// Reverse drives at 60% of maxSpeed.
-				float dm = state.reverse ? maxSpeed * 0.6f : maxSpeed; // Reverse 60% of the possible speed.
+				float topSpeed = state.reverse ? maxSpeed * 0.6f : maxSpeed; // Reverse 60% of the possible speed.
 				float dirSpeed;
 				if (!state.slowingToACurve)
 				{
-					dirSpeed = Mathf.Min(state.velocity.magnitude + acceleration * deltaTime, dm);
+					dirSpeed = Mathf.Min(state.velocity.magnitude + acceleration * deltaTime, topSpeed);
 				}
 				else
 				{
@@ -850,7 +850,7 @@ public class VehicleController : MonoBehaviour
 				// During simulation, reaching full speed on a straight ends the step-by-step run.
 				// The end point becomes the first wall hit on the line to the target, if any, and
 				// the rest of the time is estimated as distance over maxSpeed.
-				if (simulating && dirSpeed == dm)
+				if (simulating && dirSpeed == topSpeed)
 				{
 					// Calculate re-aiming dynamically.
 					float x = 0.0f;
@@ -956,8 +956,8 @@ public class VehicleController : MonoBehaviour
 		{
 			state.velocity = Vector3.zero;
 			Vector3 backMove = state.lastMoveDir * -1.0f;
-			float un = collisionRadius * 4.5f;
-			Vector3 curMove = backMove * un * deltaTime;
+			float backOffSpeed = collisionRadius * 4.5f;
+			Vector3 curMove = backMove * backOffSpeed * deltaTime;
 			state.position = oldPos + curMove;
 			simulationMoveTarget = state.position;
 			simulating = false;
