@@ -59,7 +59,7 @@ public class TurretDirectionNotifier : MonoBehaviour {
 
 		// Search the targets on the scene
 		float closestDistance = -1;
-		float colestTargetDistance = -1;
+		float closestTargetDistance = -1;
 		// The nearest target of any direction decides whether to report; the aimed target only
 		// decides when to report again.
 		foreach(GameObject t in ShootTargets.GetGameObjects()) {
@@ -76,9 +76,9 @@ public class TurretDirectionNotifier : MonoBehaviour {
 			
 				if(dot >= DOT_LIMIT) {
 					// Found a possible target to shoot at
-					if(colestTargetDistance < 0 || dist < colestTargetDistance) {
+					if(closestTargetDistance < 0 || dist < closestTargetDistance) {
 						target = t;
-						colestTargetDistance = dist;
+						closestTargetDistance = dist;
 					}
 				}
 			}
