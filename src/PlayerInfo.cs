@@ -79,16 +79,16 @@ public class PlayerInfo : MonoBehaviour {
     
     UIPanelBase currentPanel = menuPanelManager.CurrentPanel;
     if ( currentPanel != previousPanel )  {
-      bool are = false;
+      bool showInfo = false;
       // Shows the info block only if the current panel is in infoEnabledPanels.
-      foreach ( UIPanelBase ip in infoEnabledPanels ) {
-        if ( ip == currentPanel ) {
-          are = true;
+      foreach ( UIPanelBase panel in infoEnabledPanels ) {
+        if ( panel == currentPanel ) {
+          showInfo = true;
           break;
         }
       }
       
-      infoRootObject.SetActiveRecursively( are );
+      infoRootObject.SetActiveRecursively( showInfo );
       
       if ( menuTitleLabel != null ) {
         // The title is the panel name up to its first space, or the whole name when it has none.
