@@ -414,20 +414,20 @@ public class GarageTanksListManager : MonoBehaviour
 
 				upgradeNameLabel[i].Text = currentTank.upgradeName[i];
 
-				string currencySymbol = string.Format("{0:C}", currentTank.upgradeCost[i]);
+				string formattedCost = string.Format("{0:C}", currentTank.upgradeCost[i]);
 
-				upgradeCostLabel[i].Text = currencySymbol;
+				upgradeCostLabel[i].Text = formattedCost;
 
 				// The bar fills as level / 5, so level 2 gives 0.4; a maxed slot is forced to
 				// full.
-				float left = 0;
+				float barValue = 0;
 				float level = currentTank.upgradeLevel[i];
 				float max  = 5;
-				left       =  level / max;
+				barValue       =  level / max;
 	
 				if (level == TankInfo.MAX_RANK_REACHED)
 				{
-					left = 1;
+					barValue = 1;
 					upgradeButton[i].SetControlState(UIButton.CONTROL_STATE.DISABLED);
 					upgradeButton[i].gameObject.renderer.enabled = false;
 					upgradeButton[i].Text = string.Empty;
@@ -450,9 +450,9 @@ public class GarageTanksListManager : MonoBehaviour
 					
 					// Half-transparent copy of the play button's text colour marks an unaffordable
 					// upgrade.
-					Color blobColor = playButton.spriteText.Color;
-					blobColor.a = 0.5f;
-					upgradeButton[i].spriteText.Color = blobColor;
+					Color dimmedColor = playButton.spriteText.Color;
+					dimmedColor.a = 0.5f;
+					upgradeButton[i].spriteText.Color = dimmedColor;
 				}
 				else
 				{
@@ -464,7 +464,7 @@ public class GarageTanksListManager : MonoBehaviour
 				}
 
 				// Update progress bar level
-				upgradeLevelBar[i].Value = left;
+				upgradeLevelBar[i].Value = barValue;
 			}
 		}
 		else
@@ -491,12 +491,12 @@ public class GarageTanksListManager : MonoBehaviour
 		if (currentTank.locked)
 		{
 			// Display cost if it is locked.
-			string currencySymbol = string.Format("{0:C}", currentTank.tankCost);
-			tankCostLabel.Text = currencySymbol;
+			string formattedCost = string.Format("{0:C}", currentTank.tankCost);
+			tankCostLabel.Text = formattedCost;
 			tankCostLabel.gameObject.renderer.enabled = true;
 			tankCostLabel.SetColor(Color.white);
-			Color blobColor  = playButton.spriteText.Color;
-			blobColor.a = 0.5f;
+			Color dimmedColor  = playButton.spriteText.Color;
+			dimmedColor.a = 0.5f;
 
 			// Show unlock button if it is locked
 			actionButton.Text = GALocalization.Get("UNLOCK");
@@ -510,7 +510,7 @@ public class GarageTanksListManager : MonoBehaviour
 				// Disable unlocking button
 				tankCostLabel.SetColor(Color.red);
 				actionButton.SetControlState(UIButton.CONTROL_STATE.DISABLED);
-				actionButton.spriteText.Color = blobColor;
+				actionButton.spriteText.Color = dimmedColor;
 			}
 			else
 			{
@@ -519,7 +519,7 @@ public class GarageTanksListManager : MonoBehaviour
 			
 			playButton.SetControlState(UIButton.CONTROL_STATE.DISABLED);
 			playButton.Text = GALocalization.Get("LOCKED");
-			playButton.spriteText.Color = blobColor;
+			playButton.spriteText.Color = dimmedColor;
 		}
 		else
 		{
