@@ -376,22 +376,22 @@ public class GarageTanksListManager : MonoBehaviour
 		}
 	}
 
-	private void ShowTank(int tank)
+	private void ShowTank(int tankIndex)
 	{
-		if (tank >= 0 && tank < tanksList.Count)
+		if (tankIndex >= 0 && tankIndex < tanksList.Count)
 		{
-			TankInfo tankInfo = tanksList[tank];
+			TankInfo tankInfo = tanksList[tankIndex];
 			currentTank = tankInfo;
 			tankInfo.gameObject.SetActiveRecursively(true);
 			UIUpdateCurrentTank();
 		}
 	}
 
-	private void HideTank(int tank)
+	private void HideTank(int tankIndex)
 	{
-		if (tank >= 0 && tank < tanksList.Count)
+		if (tankIndex >= 0 && tankIndex < tanksList.Count)
 		{
-			TankInfo tankInfo = tanksList[tank];
+			TankInfo tankInfo = tanksList[tankIndex];
 			tankInfo.gameObject.SetActiveRecursively(false);
 		}
 	}
