@@ -572,10 +572,10 @@ public class GarageTanksListManager : MonoBehaviour
 		if (currentTank != null && tankContainer.active)
 		{
 			// Rotate the current model
-			Vector3 zAxis = new Vector3(0,1,0);
+			Vector3 upAxis = new Vector3(0,1,0);
 			// Rotates the stand, the container's parent, so this relies on the reparenting done in
 			// Start.
-			tankContainer.transform.parent.RotateAroundLocal(zAxis, rotationSpeed * Time.deltaTime);
+			tankContainer.transform.parent.RotateAroundLocal(upAxis, rotationSpeed * Time.deltaTime);
 		}
 	}
 }
