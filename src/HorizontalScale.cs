@@ -4,20 +4,20 @@ public class HorizontalScale : MonoBehaviour
 {
 	void Start()
 	{		
-		float w = 1f;
+		float scale = 1f;
 
 		// Scale is screen width over a 640 wide portrait or 960 wide landscape layout; 480 wide in
 		// portrait gives 0.75.
 		if(Configuration.cfg.orientation == Configuration.Orientation.Vertical)
 		{
-			w = Screen.width / 640f;
+			scale = Screen.width / 640f;
 		}
 		else // Horizontal
 		{
-			w = Screen.width / 960f;	
+			scale = Screen.width / 960f;	
 		}
 		
-		transform.localScale = new Vector3(w, w, 1);
+		transform.localScale = new Vector3(scale, scale, 1);
 
 	}
 }
