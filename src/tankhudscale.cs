@@ -24,9 +24,9 @@ public class TankHUDScale : MonoBehaviour {
 	/// </summary>
 	void LateUpdate() {
 		Camera cam = GameController.instance.mainCamera;
-		Transform p = transform.parent.transform;
+		Transform parent = transform.parent.transform;
 		
-		float dist = (p.position - cam.transform.position).sqrMagnitude;
+		float dist = (parent.position - cam.transform.position).sqrMagnitude;
 		float fixedSize = Mathf.Clamp(1 + depthOffset - dist*distanceScale, minSize, maxSize);
 		
 		// Unreachable while minSize is at least 0.001, since the clamp keeps fixedSize at or above
