@@ -181,9 +181,9 @@ public class RegistrationHandler : MonoBehaviour {
 		
 		// Repositions the type-change button through its screen placement before it is hidden
 		// again.
-		EZScreenPlacement screenPos = typeChangeButton.gameObject.GetComponent<EZScreenPlacement>();
-		if(screenPos != null) {
-			screenPos.PositionOnScreenRecursively();
+		EZScreenPlacement screenPlacement = typeChangeButton.gameObject.GetComponent<EZScreenPlacement>();
+		if(screenPlacement != null) {
+			screenPlacement.PositionOnScreenRecursively();
 		}
 		typeChangeButton.Hide(true);
 	}
