@@ -145,9 +145,9 @@ namespace MsgPack
 					writer.WriteMapHeader(array.Length);
 					for (int i = 0; i < array.Length; i++)
 					{
-						object obj2 = array.GetValue(i);
-						Pack(writer, keyProp.GetValue(obj2, null));
-						Pack(writer, valProp.GetValue(obj2, null));
+						object pair = array.GetValue(i);
+						Pack(writer, keyProp.GetValue(pair, null));
+						Pack(writer, valProp.GetValue(pair, null));
 					}
 				}
 				else
