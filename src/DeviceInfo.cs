@@ -100,7 +100,7 @@ public class DeviceInfo : MonoBehaviour
         
         inputValues = ClientValueQuery.GetDictionaryValues(inputValues);
 
-        FeralEvent optionEvent = new FeralEvent("device_info", "cast", inputValues);
-        Talker.instance.SendMsg(optionEvent);
+        FeralEvent deviceInfoEvent = new FeralEvent("device_info", "cast", inputValues);
+        Talker.instance.SendMsg(deviceInfoEvent);
     }
 }
