@@ -29,8 +29,8 @@ public class ResourceSystem : MonoBehaviour
                 // There is no ResourceSystem instance.
 
                 // Create it.
-                GameObject asset = new GameObject("ResourceSystem");
-                s_instance = (ResourceSystem)asset.AddComponent(typeof(ResourceSystem));
+                GameObject go = new GameObject("ResourceSystem");
+                s_instance = (ResourceSystem)go.AddComponent(typeof(ResourceSystem));
                 if (s_instance == null)
                 {
                     GADebug.Error("Couldn't instantiate ResourceSystem!");
