@@ -308,9 +308,9 @@ public class ActionHandler : MonoBehaviour {
 
                     //calculate targetPos as close to the target as possible
                     if (md.type == MovementData.Type.MoveCloseTo) {
-                        Vector3 dd = Vector3.Normalize(targetPos - origPos);
+                        Vector3 direction = Vector3.Normalize(targetPos - origPos);
                         float dist = 1.5f * md.target.GetComponent<BoxCollider>().transform.lossyScale.x;
-                        targetPos -= Vector3.Scale(dd, new Vector3(dist, dist, dist));
+                        targetPos -= Vector3.Scale(direction, new Vector3(dist, dist, dist));
                     }
 
                     ao.parent.transform.position = Utils.SmoothLerpVec3(origPos, targetPos, n);
