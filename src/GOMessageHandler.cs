@@ -259,7 +259,7 @@ public class GOMessageHandler : MonoBehaviour
 				Component c = go.GetComponent( (string) component.Key );
 				if (c == null)
 				{
-					GADebug.Warning("GoRemove: Tried to remove component that gameObject doesn't have! id=" + id + " component=" + (string) component.Key, GADebug.Set.Action);
+					GADebug.Warning("GoRemove: Tried to remove component that gameObject doesn't have! id=" + id + " component=" + component.Key, GADebug.Set.Action);
 					continue;
 				}
 				Destroy(c);
@@ -388,7 +388,7 @@ public class GOMessageHandler : MonoBehaviour
 	{
 		if (data.ContainsKey("delay"))
 		{
-			return (float) ((uint) data["delay"])/1000.0f;	
+			return (uint) data["delay"]/1000.0f;	
 		}
 		return -1;
 	}

@@ -59,7 +59,7 @@ public class ResourceSystem : MonoBehaviour
         {
             // Null results are stored as well. A missing path is not looked up again until
             // ClearMemoryCache.
-            UnityEngine.Object objToReturn = (UnityEngine.Object)Resources.Load(path);
+            UnityEngine.Object objToReturn = Resources.Load(path);
             instance.memCache[path] = objToReturn;
         }
         return instance.memCache[path];
