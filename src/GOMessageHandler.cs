@@ -645,10 +645,9 @@ public class GOMessageHandler : MonoBehaviour
 		}
 		else
 		{
-			Coroutine res = StartCoroutine(
+			yield return StartCoroutine(
 				ResourceSystem.instance.GetResource(resourceName, result => resource = result)
 			);
-			yield return res;
 		}
 		
 		activeProcessCount --;

@@ -59,8 +59,7 @@ public class ResourceSystem : MonoBehaviour
         {
             // Null results are stored as well. A missing path is not looked up again until
             // ClearMemoryCache.
-            UnityEngine.Object objToReturn = Resources.Load(path);
-            instance.memCache[path] = objToReturn;
+            instance.memCache[path] = Resources.Load(path);
         }
         return instance.memCache[path];
     }
@@ -97,12 +96,11 @@ public class ResourceSystem : MonoBehaviour
 			ParseBundleAndVersionAndResource(resourceName, out bundleName, out version, out resourceName);
 
             // 2. Also check locally
-            string prefabName = bundleName;
             // A Resources asset named after the bundle takes precedence over the bundle itself.
-            resource = Load(prefabName);
+            resource = Load(bundleName);
             if (resource != null)
             {
-                GADebug.Log("Loaded " + prefabName + " from local Resources.", GADebug.Set.ResourceSystem);
+                GADebug.Log("Loaded " + bundleName + " from local Resources.", GADebug.Set.ResourceSystem);
 
                 valueCallback(resource);
                 yield break;
