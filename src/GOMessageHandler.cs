@@ -668,16 +668,16 @@ public class GOMessageHandler : MonoBehaviour
 		yield break;
 	}
 	
-	protected object InstantiateObject(Type obj)
+	protected object InstantiateObject(Type type)
 	{
 		// Special case for ScriptableObject
-		if (obj.IsSubclassOf(typeof(ScriptableObject)))
+		if (type.IsSubclassOf(typeof(ScriptableObject)))
 		{
-			return ScriptableObject.CreateInstance( obj );
+			return ScriptableObject.CreateInstance( type );
 		}
 		else
 		{
-			return Activator.CreateInstance(obj);
+			return Activator.CreateInstance(type);
 		}
 	}
 	
