@@ -259,7 +259,7 @@ public class GOMessageHandler : MonoBehaviour
 				Component c = go.GetComponent( (string) component.Key );
 				if (c == null)
 				{
-					GADebug.Warning("GoRemove: Tried to remove component that gameObject doesn't have! id=" + id + " component=" + (string) component.Key, GADebug.Set.Action);
+					GADebug.Warning("GoRemove: Tried to remove component that gameObject doesn't have! id=" + id + " component=" + component.Key, GADebug.Set.Action);
 					continue;
 				}
 				Destroy(c);
@@ -388,7 +388,7 @@ public class GOMessageHandler : MonoBehaviour
 	{
 		if (data.ContainsKey("delay"))
 		{
-			return (float) ((uint) data["delay"])/1000.0f;	
+			return (uint) data["delay"]/1000.0f;	
 		}
 		return -1;
 	}
@@ -645,10 +645,9 @@ public class GOMessageHandler : MonoBehaviour
 		}
 		else
 		{
-			Coroutine res = StartCoroutine(
+			yield return StartCoroutine(
 				ResourceSystem.instance.GetResource(resourceName, result => resource = result)
 			);
-			yield return res;
 		}
 		
 		activeProcessCount --;
@@ -669,16 +668,16 @@ public class GOMessageHandler : MonoBehaviour
 		yield break;
 	}
 	
-	protected object InstantiateObject(Type obj)
+	protected object InstantiateObject(Type type)
 	{
 		// Special case for ScriptableObject
-		if (obj.IsSubclassOf(typeof(ScriptableObject)))
+		if (type.IsSubclassOf(typeof(ScriptableObject)))
 		{
-			return ScriptableObject.CreateInstance( obj );
+			return ScriptableObject.CreateInstance( type );
 		}
 		else
 		{
-			return Activator.CreateInstance(obj);
+			return Activator.CreateInstance(type);
 		}
 	}
 	
