@@ -510,11 +510,11 @@ public class GameCamera : MonoBehaviour
                     
                     // Re-aims at the center but keeps the previous pitch and roll, so a drag
                     // changes only yaw.
-                    Vector3 newRotation = transform.localEulerAngles;
+                    Vector3 prevRotation = transform.localEulerAngles;
                     transform.forward = (cameraCenter.position - transform.position).normalized;
                     Vector3 eulerAngles = transform.localEulerAngles;
-                    eulerAngles.x = newRotation.x;
-                    eulerAngles.z = newRotation.z;
+                    eulerAngles.x = prevRotation.x;
+                    eulerAngles.z = prevRotation.z;
                     transform.localEulerAngles = eulerAngles;
                 }
 
@@ -542,8 +542,8 @@ public class GameCamera : MonoBehaviour
                     // The radius shrinks linearly with tilt, and the height rises 0.4 per unit of
                     // lost radius. Example: default radius 20, default tilt 45, max 90 give 0.4
                     // per degree. At 90 the radius is 2 and the height is +7.2.
-                    float radiusPerRad = farModeDefaultDistXZ / (farModeMaxTilt - farModeDefaultTilt) * 0.9f;
-                    float xzDist = farModeDefaultDistXZ + (farModeDefaultTilt - transform.eulerAngles.x) * radiusPerRad;
+                    float radiusPerDegree = farModeDefaultDistXZ / (farModeMaxTilt - farModeDefaultTilt) * 0.9f;
+                    float xzDist = farModeDefaultDistXZ + (farModeDefaultTilt - transform.eulerAngles.x) * radiusPerDegree;
                     Vector3 newPos = cameraCenter.position + posXZ.normalized * xzDist;
                     newPos.y = farModeDefaultHeight + (farModeDefaultDistXZ - xzDist) * 0.4f;
                     transform.position = newPos;
