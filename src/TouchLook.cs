@@ -35,19 +35,19 @@ public class TouchLook : MonoBehaviour
     void Update()
     {
 
-        bool draggedFinger = false;
+        bool fingerDown = false;
         if (Application.platform != RuntimePlatform.Android
             && Application.platform != RuntimePlatform.IPhonePlayer)
         {
-            draggedFinger = Input.GetMouseButton(0);
+            fingerDown = Input.GetMouseButton(0);
 
             touchPos = Input.mousePosition;
         }
         else
         {
-            draggedFinger = Input.touchCount > 0;
+            fingerDown = Input.touchCount > 0;
 
-            if (draggedFinger)
+            if (fingerDown)
                 touchPos = Input.touches[0].position;
 
             if (Input.touchCount == 2)
@@ -58,13 +58,13 @@ public class TouchLook : MonoBehaviour
                 if (t1.phase == TouchPhase.Moved && t2.phase == TouchPhase.Moved)
                 {
 
-                    Vector2 vecA = t1.position - t2.position;
+                    Vector2 separation = t1.position - t2.position;
                     // Rebuilds last frame's finger separation by undoing each delta, so scale is
                     // positive when spreading. Spreading from 200 to 240 px gives scale 40 and
                     // lowers the camera by 1.4 units.
-                    Vector2 vecB = (t1.position - t1.deltaPosition) - (t2.position - t2.deltaPosition);
+                    Vector2 prevSeparation = (t1.position - t1.deltaPosition) - (t2.position - t2.deltaPosition);
 
-                    float scale = vecA.magnitude - vecB.magnitude;
+                    float scale = separation.magnitude - prevSeparation.magnitude;
 
                     transform.position += new Vector3(0, -scale * 0.035f, 0);
 
@@ -76,7 +76,7 @@ public class TouchLook : MonoBehaviour
         //Move the head rotator
         if (Input.touchCount < 2)
         {
-            if (draggedFinger)
+            if (fingerDown)
             {
                 // Bands 30 px high at the bottom and top edges move the camera at 50 units per
                 // second instead of rotating.
