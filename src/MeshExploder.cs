@@ -38,19 +38,19 @@ public class MeshExploder : MonoBehaviour
 			{
 				float offset = face * 5.865f;
 				Vector3 baseVertex = vertices[triangles[face * 3 + vertex]];
-				// The front sweeps along x: e stays 0 until Time.time reaches (5 + x) / 4, so x =
+				// The front sweeps along x: progress stays 0 until Time.time reaches (5 + x) / 4, so x =
 				// 1 starts at 1.5 s, then grows 4 per second.
-				float e = Mathf.Max(-5 + Time.time * 4 - baseVertex.x * 1, 0);
-				// The face shrinks toward its center and reaches zero size when e hits 5.
-				float val = Mathf.Max(1 - e * 0.2f, 0);
-				Vector3 v1 = Quaternion.Euler(360 * new Vector3(
+				float progress = Mathf.Max(-5 + Time.time * 4 - baseVertex.x * 1, 0);
+				// The face shrinks toward its center and reaches zero size when progress hits 5.
+				float faceScale = Mathf.Max(1 - progress * 0.2f, 0);
+				Vector3 exploded = Quaternion.Euler(360 * new Vector3(
 					Mathf.Sin (Time.time + offset * 1.1f),
 					Mathf.Sin (Time.time * 0.9f + face * 1),
 					Mathf.Sin (Time.time * 0.8f + face * 0.9f)
 					)) * (baseVertex - faceCenters[face]);
-				v1.Scale(new Vector3(val, val, val));
-				v1 = faceCenters[face] + v1;
-				baseVertex = Utils.LerpVec3(baseVertex, v1, e);
+				exploded.Scale(new Vector3(faceScale, faceScale, faceScale));
+				exploded = faceCenters[face] + exploded;
+				baseVertex = Utils.LerpVec3(baseVertex, exploded, progress);
 				// A vertex shared by several faces keeps the position written by the last face.
 				newVertices[triangles[face * 3 + vertex]] = baseVertex;
 			}
