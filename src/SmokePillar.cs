@@ -80,17 +80,17 @@ public class SmokePillar : MonoBehaviour {
 			
 		for (int point = 0; point < numPoints - 1; ++point) {
 			for (int seg = 0; seg < segments; ++seg) {
-				int p2 = point*(segments+1) + seg;
-				int p3 = point*(segments+1) + seg + 1;
-				int p4 = (point+1)*(segments+1) + seg + 1;
-				int p5 = (point+1)*(segments+1) + seg;
+				int lowerLeft = point*(segments+1) + seg;
+				int lowerRight = point*(segments+1) + seg + 1;
+				int upperRight = (point+1)*(segments+1) + seg + 1;
+				int upperLeft = (point+1)*(segments+1) + seg;
 				
-				faces[currentFace++] = p2;
-				faces[currentFace++] = p3;
-				faces[currentFace++] = p4;
-				faces[currentFace++] = p2;
-				faces[currentFace++] = p4;
-				faces[currentFace++] = p5;
+				faces[currentFace++] = lowerLeft;
+				faces[currentFace++] = lowerRight;
+				faces[currentFace++] = upperRight;
+				faces[currentFace++] = lowerLeft;
+				faces[currentFace++] = upperRight;
+				faces[currentFace++] = upperLeft;
 			}
 		}
 		
