@@ -54,8 +54,8 @@ public class SmokePillar : MonoBehaviour {
 		int currentVertex = 0;
 		for (int point = 0; point < numPoints; ++point) {
 			for (int seg = 0; seg < segments + 1; ++seg) {
-				float p = ((float)point) / ((float) numPoints);
-				float s = ((float)seg) / ((float) segments);
+				float p = ((float)point) / numPoints;
+				float s = ((float)seg) / segments;
 				
 				vertices[currentVertex] = new Vector3();
 				
@@ -140,7 +140,7 @@ public class SmokePillar : MonoBehaviour {
 		int currentVertex = 0;
 		int verticesUpdated = 0;
 		for (int point = 0; point < numPoints; ++point) {
-			float p = ((float) point) / ((float) numPoints);
+			float p = ((float) point) / numPoints;
 			float radius = Mathf.Lerp(minRadius, maxRadius, p);
 			
 			for (int seg = 0; seg < segments + 1; ++seg) {
@@ -149,8 +149,8 @@ public class SmokePillar : MonoBehaviour {
 				float sx = seg;
 				if (sx >= segments) { sx = 0; }
 				
-				float s = sx / ((float) segments);
-				float angle = sx * Mathf.PI * 2 / ((float) segments);
+				float s = sx / segments;
+				float angle = sx * Mathf.PI * 2 / segments;
 				// Lerp(1, sin, wobbleAmount) keeps r within (1 - 2·wobbleAmount) to 1 of radius:
 				// 0.8 to 1.0 with the default 0.1.
 				float r = radius * Mathf.Lerp(1, Mathf.Sin(p * 4.7659f + s * 3.14159f + Time.time * wobbleSpeed),
