@@ -71,7 +71,7 @@ public static class MeshCreationHelper
         var uvs = new System.Collections.Generic.List<Vector2>();
         var vertexTable = new System.Collections.Generic.Dictionary<int, int>();
 
-        int m = 0;
+        int newIndex = 0;
         for (int i = 0; i < oldMesh.vertices.Length; i++)
         {
             if (subIndices.Contains(i))
@@ -79,9 +79,9 @@ public static class MeshCreationHelper
                 vertices.Add(oldMesh.vertices[i]);
                 // The source mesh must have one UV per vertex.
                 uvs.Add(oldMesh.uv[i]);
-                vertexTable.Add(i, m);
+                vertexTable.Add(i, newIndex);
 
-                m++;
+                newIndex++;
             }
         }
 
