@@ -23,14 +23,14 @@ public class MultiExplosion : MonoBehaviour {
 		string assetName = "Prefabs/Explosions/Explosion";
 		Object prefab = ResourceSystem.Load(assetName);
 		if (prefab != null) {
-			float position = 0;
+			float delay = 0;
 			for (int i = 0; i < numExplosions; ++i) {
 				GameObject exp = Instantiate(prefab) as GameObject;
 				exp.transform.parent = transform;
-				exp.GetComponent<ParticleSystem>().startDelay = position;
+				exp.GetComponent<ParticleSystem>().startDelay = delay;
 				// Each next explosion starts 0.2 to 0.35 s after the previous one. With 3
 				// explosions the delays are 0, about 0.2-0.35 and about 0.4-0.7 s.
-				position += 0.2f + Random.value * 0.15f;
+				delay += 0.2f + Random.value * 0.15f;
 				explosions.Add(exp);
 			}
 		}
