@@ -54,16 +54,16 @@ public class WeaponTrail : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		lived += Time.deltaTime;
-		float lifeTime = lived / lifetime;
+		float lifeFraction = lived / lifetime;
 		
 		Vector3 scale = transform.localScale;
 		// Width grows from 0.5 to 2.0 over the life while alpha falls from 1 to 0.
-		scale.x = 0.5f + lifeTime*1.5f;
-		scale.y = 0.5f + lifeTime*1.5f;
+		scale.x = 0.5f + lifeFraction*1.5f;
+		scale.y = 0.5f + lifeFraction*1.5f;
 		transform.localScale = scale;
 		
 		Color alphaColor = Color.white;
-		alphaColor.a = 1.0f - lifeTime;
+		alphaColor.a = 1.0f - lifeFraction;
 		
 		Color[] colors = cylinder.mesh.colors;
 		for (int i = 0; i < colors.Length; ++i) {
@@ -72,7 +72,7 @@ public class WeaponTrail : MonoBehaviour {
 		
 		cylinder.mesh.colors = colors;
 		// The texture scrolls 3 units over the life.
-		cylinder.renderer.material.SetTextureOffset("_MainTex", new Vector2(0, lifeTime*3f));
+		cylinder.renderer.material.SetTextureOffset("_MainTex", new Vector2(0, lifeFraction*3f));
 		
 		if (lived >= lifetime) {
 			// The mesh and material copies made above go with the trail.
