@@ -18,12 +18,12 @@ public class ObjectFall : MonoBehaviour {
 		
 		while (t < fallTime) {
 			t += Time.deltaTime;
-			float dt = t / fallTime;
+			float progress = t / fallTime;
 			
-			float phase = dt*3;
-			// Bouncing ease. lt is 0 at the start and hits 1 at dt = 1/6 and 1/2, swinging back
-			// between. The swing is damped by (1-dt)^3, so it settles at 1.
-			float lt = 1 - Mathf.Abs(Mathf.Sin((0.5f - phase) * Mathf.PI)) * Mathf.Pow((1-dt), 3);
+			float phase = progress*3;
+			// Bouncing ease. lt is 0 at the start and hits 1 at progress = 1/6 and 1/2, swinging back
+			// between. The swing is damped by (1-progress)^3, so it settles at 1.
+			float lt = 1 - Mathf.Abs(Mathf.Sin((0.5f - phase) * Mathf.PI)) * Mathf.Pow((1-progress), 3);
 			
 			transform.localRotation = Quaternion.Lerp(origRotation, targetRotation, lt);
 			yield return null;
