@@ -25,8 +25,7 @@ public class LightAnimator : MonoBehaviour {
 			time += Time.deltaTime;
 			// Half a sine wave: with 1 s and 10, the light peaks at 10 after 0.5 s and is back to
 			// 0 at 1 s, where it stays.
-			float target = maxIntensity * Mathf.Sin(Mathf.Min(time / explosionLightTime, 1.0f) * 3.14159f);
-			light.intensity = target;
+			light.intensity = maxIntensity * Mathf.Sin(Mathf.Min(time / explosionLightTime, 1.0f) * 3.14159f);
 		}
 	}
 }
