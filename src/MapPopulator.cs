@@ -264,11 +264,11 @@ public class MapPopulator : MonoBehaviour
 		int tilesGenerated = 0;
 
 		// Spiral run lengths; each leg grows by one after a horizontal and a vertical turn.
-		int underOneX = 1;
-		int underOneY = 1;
+		int xLegLength = 1;
+		int yLegLength = 1;
 
-		int twoXLeft = 0;
-		int twoXUnder = 0;
+		int xLegSteps = 0;
+		int yLegSteps = 0;
 		
 		Direction dir = Direction.Left;
 		// Stops when the tile count reaches totalTiles, so the spiral ends exactly when every grid
@@ -284,19 +284,19 @@ public class MapPopulator : MonoBehaviour
 			{
 				case Direction.Right:
 					absTileX += groupXSize;
-					twoXLeft += 1;
+					xLegSteps += 1;
 					break;
 				case Direction.Left:
 					absTileX -= groupXSize;
-					twoXLeft += 1;
+					xLegSteps += 1;
 					break;
 				case Direction.Up:
 					absTileY -= groupYSize;
-					twoXUnder += 1;
+					yLegSteps += 1;
 					break;
 				case Direction.Down:
 					absTileY += groupYSize;
-					twoXUnder += 1;
+					yLegSteps += 1;
 					break;
 			}
 
@@ -304,10 +304,10 @@ public class MapPopulator : MonoBehaviour
 			// When current direction has repeated enough times, switch direction to a
 			// vertical direction if we are moving in a horizontal direction and
 			// vice-versa.
-			if (twoXLeft == underOneX)
+			if (xLegSteps == xLegLength)
 			{
-				underOneX++;
-				twoXLeft = 0;
+				xLegLength++;
+				xLegSteps = 0;
 				
 				if (dir == Direction.Right)
 					dir = Direction.Down;
@@ -315,10 +315,10 @@ public class MapPopulator : MonoBehaviour
 					dir = Direction.Up;
 			}
 			
-			if (twoXUnder == underOneY)
+			if (yLegSteps == yLegLength)
 			{
-				underOneY++;
-				twoXUnder = 0;
+				yLegLength++;
+				yLegSteps = 0;
 				
 				if (dir == Direction.Down)
 					dir = Direction.Left;
