@@ -182,12 +182,12 @@ public class CollisionData : MonoBehaviour {
 		}
 		
 		// The index is taken before Add so it equals the new line's position in the tile list.
-		int longestGridLineIndex = instance.lines [tileId].Count;
+		int lineIndex = instance.lines [tileId].Count;
 		instance.lines [tileId].Add (line);
 		
 		DataRef lineDataRef = new DataRef ();
 		lineDataRef.tileId = tileId;
-		lineDataRef.listIndex = longestGridLineIndex;
+		lineDataRef.listIndex = lineIndex;
 		
 		// Cells are gathered in a set first so a cell reached twice gets the reference once, and
 		// all references are added only after walking.
