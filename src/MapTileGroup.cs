@@ -149,10 +149,10 @@ public class MapTileGroup : MonoBehaviour {
             var vcBeforeYield = 0;
 
             var id = "(unknown)";
-            var goList = combineMeshes[material];
+            var pieces = combineMeshes[material];
             var cnt = 0;
             var layer = 0;
-            foreach (var m in goList) {
+            foreach (var m in pieces) {
                 layer = m.layer;
 
                 // Flushes before a piece would push the mesh past 65000 vertices, which keeps it
@@ -260,12 +260,12 @@ public class MapTileGroup : MonoBehaviour {
             StartCoroutine(AddMeshColliderDelayed(meshObject, meshFilter.sharedMesh));
             meshObject.layer = layer;
         } else {
-            var meshCollider = meshObject.AddComponent<BoxCollider>();
+            var boxCollider = meshObject.AddComponent<BoxCollider>();
             meshObject.layer = layer;
 
             bool disabled = material.name.Contains("Foundation") || material.name.Contains("Wall") || material.name.Contains("Roof");
             if (disabled) {
-                meshCollider.enabled = false;
+                boxCollider.enabled = false;
             }
         }
 
