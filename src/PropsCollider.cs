@@ -80,10 +80,10 @@ public class PropsCollider : MonoBehaviour {
 				}
 				break;
 			case CollideType.Fall: {
-				LODObject lmd = gameObject.GetComponent<LODObject>();
+				LODObject lodObject = gameObject.GetComponent<LODObject>();
 				
 				// Create fallen version of the mesh
-				Object prefab = ResourceSystem.Load(lmd.assetName);
+				Object prefab = ResourceSystem.Load(lodObject.assetName);
 				if (prefab != null ) {
 					GameObject go = Instantiate(prefab) as GameObject;
 					// The fallen copy loses its PropsCollider and box collider, so it can't
@@ -106,7 +106,7 @@ public class PropsCollider : MonoBehaviour {
 				}
 				
 				PropsObjectPool.instance.ReleaseProp(gameObject);
-				LODGrid.instance.RemoveProp(lmd.id);
+				LODGrid.instance.RemoveProp(lodObject.id);
 				
 				break;
 			}
