@@ -21,13 +21,13 @@ public class EdgeLineRenderer : MonoBehaviour {
 	// Use this for initialization
 	public void Start () {
 		// A missing MeshFilter or mesh logs an error and removes only this component.
-		MeshFilter f = GetComponent<MeshFilter>();
-		if(f == null) {
+		MeshFilter meshFilter = GetComponent<MeshFilter>();
+		if(meshFilter == null) {
 			GADebug.Error ("Tried to attach EdgeLineRenderer to a GameObject without MeshFilter.");
 			Destroy(this);
 			return;
 		}
-		mesh = f.sharedMesh;
+		mesh = meshFilter.sharedMesh;
 		if(mesh == null) {
 			GADebug.Error ("EdgeLineRenderer got null Mesh from MeshFilter.");
 			Destroy (this);
