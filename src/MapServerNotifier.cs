@@ -54,12 +54,12 @@ public class MapServerNotifier : MonoBehaviour
 
         foreach (TileData tile in notifyTiles)
         {
-            Dictionary<object, object> modelData = new Dictionary<object, object>();
+            Dictionary<object, object> tileData = new Dictionary<object, object>();
 
-            modelData["x"] = tile.x;
-            modelData["y"] = tile.y;
+            tileData["x"] = tile.x;
+            tileData["y"] = tile.y;
 
-            tiles.Add(modelData);
+            tiles.Add(tileData);
         }
 
         eventData["tiles"] = tiles.ToArray();
