@@ -80,19 +80,19 @@ public class BuildingGenerator : MonoBehaviour
 			}
 			outputMesh.vertices = dVertices;
 			outputMeshTopHalf.vertices = dVerticesTopHalf;
-			Vector2[] zUVs = outputMesh.uv;
-			Vector2[] zHUVs = outputMeshTopHalf.uv;
-			for (int i=0; i<zHUVs.Length; i++) {
-				if (zHUVs[i].y > 0.1f)
-					zHUVs[i].y = 1.0f;
-				zHUVs[i].x *= 0.1f;
+			Vector2[] outputUVs = outputMesh.uv;
+			Vector2[] topHalfUVs = outputMeshTopHalf.uv;
+			for (int i=0; i<topHalfUVs.Length; i++) {
+				if (topHalfUVs[i].y > 0.1f)
+					topHalfUVs[i].y = 1.0f;
+				topHalfUVs[i].x *= 0.1f;
 
 				// Each wall texture row is 1/16 of the atlas height. Tops are snapped to 1 so the
 				// whole row is used.
-				zHUVs[i].y = (zHUVs[i].y / 16f) + wallUVOffset;
+				topHalfUVs[i].y = (topHalfUVs[i].y / 16f) + wallUVOffset;
 			}
-			outputMesh.uv = zUVs;
-			outputMeshTopHalf.uv = zHUVs;
+			outputMesh.uv = outputUVs;
+			outputMeshTopHalf.uv = topHalfUVs;
 			
 			
 			
