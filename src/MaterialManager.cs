@@ -41,13 +41,12 @@ public class MaterialManager : MonoBehaviour
 		}
 
 		Material mat = ResourceSystem.Load(materialName) as Material;
-		string name = materialName;
-		materials[name] = mat;
+		materials[materialName] = mat;
         // Offset from 2001, just past Unity's Geometry queue (2000): renderQueue 2 gives 2003.
-        materials[name].renderQueue = 2001 + renderQueue;
+        materials[materialName].renderQueue = 2001 + renderQueue;
         materialLods[mat] = lodLevel;
 
-		return materials[name];
+		return materials[materialName];
 	}
 
     public int GetMaterialRenderQueue(Material mat)
