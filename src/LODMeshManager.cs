@@ -58,7 +58,7 @@ public class LODMeshManager : MonoBehaviour
         container.transform.localRotation = localRotation;
         container.transform.localScale = localScale;
         container.isStatic = true;
-        LODObject lodObj = container.AddComponent<LODObject>();
+        container.AddComponent<LODObject>();
 
         return container;
     }

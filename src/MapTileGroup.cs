@@ -189,7 +189,7 @@ public class MapTileGroup : MonoBehaviour {
                 if (numMeshesPerObject > 0) {
                     if (++cnt == numMeshesPerObject) {
                         var name = "Combined - " + material.name;
-                        var go = CreateMeshObject(name, material, verts.ToArray(), uvs.ToArray(), uv2s.ToArray(), tris.ToArray(), layer);
+                        CreateMeshObject(name, material, verts.ToArray(), uvs.ToArray(), uv2s.ToArray(), tris.ToArray(), layer);
 
                         verts.Clear();
                         tris.Clear();
@@ -210,7 +210,7 @@ public class MapTileGroup : MonoBehaviour {
 
             if (verts.Count > 0) {
                 var name = "Combined - " + material.name;
-                var go = CreateMeshObject(name, material, verts.ToArray(), uvs.ToArray(), uv2s.ToArray(), tris.ToArray(), layer);
+                CreateMeshObject(name, material, verts.ToArray(), uvs.ToArray(), uv2s.ToArray(), tris.ToArray(), layer);
             }
 
             if (maxCombinesPerFrame > -1) {
@@ -352,7 +352,7 @@ public class MapTileGroup : MonoBehaviour {
         // Materials at LOD level -1 or higher start hidden and are faded in by MapTileLOD. Lower
         // levels are always shown.
         if (MaterialManager.instance.GetMaterialLodLevel(material) >= -1f) {
-            var lod = go.AddComponent<MapTileLOD>();
+            go.AddComponent<MapTileLOD>();
             tileRenderer.enabled = false;
         } else {
             tileRenderer.enabled = true;
