@@ -444,7 +444,7 @@ public class MapTile : MonoBehaviour
 		pos.y = -(float)((1 - Mathf.Log(Mathf.Tan((float)(lat * Mathf.PI / 180.0)) + 1 / Mathf.Cos((float)(lat * Mathf.PI / 180.0))) / Mathf.PI) / 2 * 360000.0);
 
         // Extreme latitudes can produce NaN; those positions fall back to the origin.
-        if (Single.IsNaN(Convert.ToSingle(pos.x)) || Single.IsNaN(Convert.ToSingle(pos.y)))
+        if (Single.IsNaN(pos.x) || Single.IsNaN(pos.y))
         {
             pos.x = 0;
             pos.y = 0;
