@@ -35,13 +35,11 @@ public class LocationService : MonoBehaviour {
             Input.location.Start();
             GADebug.Log("Starting location services...", GADebug.Set.Location);
             float secondsWaited = 0;
-            // The counter adds 1 per pass, not the real time waited, so the timeout is a pass
-            // count that assumes waitInterval is 1 second. The loop also ends early once the
-            // status leaves Initializing.
+            // The loop ends early once the status leaves Initializing.
             while (Input.location.status == LocationServiceStatus.Initializing && secondsWaited < secondsToWaitForStart)
             {
                 yield return new WaitForSeconds(waitInterval);
-                secondsWaited += 1;
+                secondsWaited += waitInterval;
             }
             // Timeout is checked before the Failed status, so hitting the limit is reported as a
             // failed start. Both breaks end the coroutine for good, with no retry.
