@@ -149,10 +149,10 @@ public class MapTileGroup : MonoBehaviour {
             var vcBeforeYield = 0;
 
             var id = "(unknown)";
-            var goList = combineMeshes[material];
+            var pieces = combineMeshes[material];
             var cnt = 0;
             var layer = 0;
-            foreach (var m in goList) {
+            foreach (var m in pieces) {
                 layer = m.layer;
 
                 // Flushes before a piece would push the mesh past 65000 vertices, which keeps it
@@ -189,7 +189,7 @@ public class MapTileGroup : MonoBehaviour {
                 if (numMeshesPerObject > 0) {
                     if (++cnt == numMeshesPerObject) {
                         var name = "Combined - " + material.name;
-                        var go = CreateMeshObject(name, material, verts.ToArray(), uvs.ToArray(), uv2s.ToArray(), tris.ToArray(), layer);
+                        CreateMeshObject(name, material, verts.ToArray(), uvs.ToArray(), uv2s.ToArray(), tris.ToArray(), layer);
 
                         verts.Clear();
                         tris.Clear();
@@ -210,7 +210,7 @@ public class MapTileGroup : MonoBehaviour {
 
             if (verts.Count > 0) {
                 var name = "Combined - " + material.name;
-                var go = CreateMeshObject(name, material, verts.ToArray(), uvs.ToArray(), uv2s.ToArray(), tris.ToArray(), layer);
+                CreateMeshObject(name, material, verts.ToArray(), uvs.ToArray(), uv2s.ToArray(), tris.ToArray(), layer);
             }
 
             if (maxCombinesPerFrame > -1) {
@@ -260,12 +260,12 @@ public class MapTileGroup : MonoBehaviour {
             StartCoroutine(AddMeshColliderDelayed(meshObject, meshFilter.sharedMesh));
             meshObject.layer = layer;
         } else {
-            var meshCollider = meshObject.AddComponent<BoxCollider>();
+            var boxCollider = meshObject.AddComponent<BoxCollider>();
             meshObject.layer = layer;
 
             bool disabled = material.name.Contains("Foundation") || material.name.Contains("Wall") || material.name.Contains("Roof");
             if (disabled) {
-                meshCollider.enabled = false;
+                boxCollider.enabled = false;
             }
         }
 
@@ -352,7 +352,7 @@ public class MapTileGroup : MonoBehaviour {
         // Materials at LOD level -1 or higher start hidden and are faded in by MapTileLOD. Lower
         // levels are always shown.
         if (MaterialManager.instance.GetMaterialLodLevel(material) >= -1f) {
-            var lod = go.AddComponent<MapTileLOD>();
+            go.AddComponent<MapTileLOD>();
             tileRenderer.enabled = false;
         } else {
             tileRenderer.enabled = true;
