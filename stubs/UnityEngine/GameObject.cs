@@ -20,13 +20,13 @@ namespace UnityEngine
         {
             this.name = name;
             isAsset = Engine.buildingAssets > 0;
-            components_Add(new Transform());
+            Attach(new Transform());
             Engine.Register(this);
             foreach (Type t in components) AddComponent(t);
         }
         private GameObject(bool bare) { }
 
-        void components_Add(Component c) { c.gameObject = this; components.Add(c); }
+        void Attach(Component c) { c.gameObject = this; components.Add(c); }
 
         public Transform transform { get { return (Transform)components[0]; } }
         public GameObject gameObject { get { return this; } }
@@ -102,7 +102,7 @@ namespace UnityEngine
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
                 if (GetComponent(req.type) == null) AddComponent(req.type);
             Component c = (Component)Activator.CreateInstance(type, true);
-            components_Add(c);
+            Attach(c);
             if (c is BoxCollider box) box.FitMesh();
             if (c is Behaviour b && activeInHierarchy) b.Activate();
             return c;
