@@ -14,23 +14,23 @@ public static class Commands
     /// <summary>Runs one command; false when it asks to quit.</summary>
     public static bool Run(string line)
     {
-        string[] w = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        if (w.Length == 0)
+        string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
         {
             return true;
         }
         try
         {
-            switch (w[0])
+            switch (words[0])
             {
-                case "tap": Drag(P(w, 1), P(w, 1), 0); break;
-                case "drag": Drag(P(w, 1), P(w, 3), 10); break;
-                case "pinch": Pinch(P(w, 1), F(w[3]), F(w[4])); break;
-                case "key": Input.QueueKey(w[1]); break;
+                case "tap": Drag(Point(words, 1), Point(words, 1), 0); break;
+                case "drag": Drag(Point(words, 1), Point(words, 3), 10); break;
+                case "pinch": Pinch(Point(words, 1), Number(words[3]), Number(words[4])); break;
+                case "key": Input.QueueKey(words[1]); break;
                 case "press": Press(Rest(line, 1)); break;
                 case "type": Type(Rest(line, 1)); break;
                 case "slide": Slide(Rest(line, 1)); break;
-                case "gps": Input.location.SetPosition(F(w[1]), F(w[2]), 0f, 10f); break;
+                case "gps": Input.location.SetPosition(Number(words[1]), Number(words[2]), 0f, 10f); break;
                 case "screen": Console.Write(Screen()); break;
                 case "quit": return false;
                 default: Console.WriteLine("commands: " + Help); break;
@@ -43,8 +43,8 @@ public static class Commands
         return true;
     }
 
-    static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
-    static Vector2 P(string[] w, int i) { return new Vector2(F(w[i]), F(w[i + 1])); }
+    static float Number(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+    static Vector2 Point(string[] words, int i) { return new Vector2(Number(words[i]), Number(words[i + 1])); }
 
     /// <summary>The words from the n-th on, spaces kept (control names hold spaces).</summary>
     static string Rest(string line, int n)
@@ -57,7 +57,7 @@ public static class Commands
         return rest;
     }
 
-    static Touch T(int finger, Vector2 at, Vector2 delta, TouchPhase phase)
+    static Touch Finger(int finger, Vector2 at, Vector2 delta, TouchPhase phase)
     {
         return new Touch { fingerId = finger, position = at, deltaPosition = delta, phase = phase };
     }
@@ -65,15 +65,15 @@ public static class Commands
     /// <summary>A finger down at <paramref name="from"/>, moved to <paramref name="to"/> over some frames, and up.</summary>
     static void Drag(Vector2 from, Vector2 to, int steps)
     {
-        Input.QueueTouches(T(0, from, Vector2.zero, TouchPhase.Began));
+        Input.QueueTouches(Finger(0, from, Vector2.zero, TouchPhase.Began));
         Vector2 at = from;
         for (int i = 1; i <= steps; i++)
         {
             Vector2 next = from + (to - from) * ((float)i / steps);
-            Input.QueueTouches(T(0, next, next - at, TouchPhase.Moved));
+            Input.QueueTouches(Finger(0, next, next - at, TouchPhase.Moved));
             at = next;
         }
-        Input.QueueTouches(T(0, to, Vector2.zero, TouchPhase.Ended));
+        Input.QueueTouches(Finger(0, to, Vector2.zero, TouchPhase.Ended));
     }
 
     /// <summary>Two fingers either side of <paramref name="centre"/>, their distance going from one width to another.</summary>
@@ -81,14 +81,14 @@ public static class Commands
     {
         const int steps = 10;
         Vector2 half = new Vector2(from / 2f, 0f);
-        Input.QueueTouches(T(0, centre - half, Vector2.zero, TouchPhase.Began), T(1, centre + half, Vector2.zero, TouchPhase.Began));
+        Input.QueueTouches(Finger(0, centre - half, Vector2.zero, TouchPhase.Began), Finger(1, centre + half, Vector2.zero, TouchPhase.Began));
         for (int i = 1; i <= steps; i++)
         {
             Vector2 next = new Vector2((from + (to - from) * i / steps) / 2f, 0f);
-            Input.QueueTouches(T(0, centre - next, half - next, TouchPhase.Moved), T(1, centre + next, next - half, TouchPhase.Moved));
+            Input.QueueTouches(Finger(0, centre - next, half - next, TouchPhase.Moved), Finger(1, centre + next, next - half, TouchPhase.Moved));
             half = next;
         }
-        Input.QueueTouches(T(0, centre - half, Vector2.zero, TouchPhase.Ended), T(1, centre + half, Vector2.zero, TouchPhase.Ended));
+        Input.QueueTouches(Finger(0, centre - half, Vector2.zero, TouchPhase.Ended), Finger(1, centre + half, Vector2.zero, TouchPhase.Ended));
     }
 
     static T Find<T>(string name) where T : Component
@@ -135,7 +135,7 @@ public static class Commands
     {
         string name = Name(args, out string value);
         UISlider slider = Find<UISlider>(name);
-        if (slider != null && !slider.Slide(F(value)))
+        if (slider != null && !slider.Slide(Number(value)))
         {
             Console.WriteLine(name + " takes no slide now");
         }
