@@ -42,7 +42,7 @@ public static class MainLevel
         game.AddComponent<EventManager>();
         game.AddComponent<Talker>();
         game.AddComponent<PlatformOptions>();
-        ApplicationState state = game.AddComponent<ApplicationState>();
+        game.AddComponent<ApplicationState>();
         GameController controller = game.AddComponent<GameController>();
         controller.worldTransform = world.transform;
         game.AddComponent<GOMessageHandler>();
@@ -87,7 +87,7 @@ public static class MainLevel
         Ui.camera.transform.localPosition = new Vector3(0f, 0f, -100f);
         Ui.camera.gameObject.AddComponent<UIManager>();
 
-        BuildMenus(ui.transform, controller, state);
+        BuildMenus(ui.transform, controller);
         Menus.Build(controller.menuPanelManager, controller);
         Hud.Build(ui.transform, world.transform);
         BuildLoadingScreen(ui.transform, gameCamera);
@@ -111,7 +111,7 @@ public static class MainLevel
         return go;
     }
 
-    static void BuildMenus(Transform ui, GameController controller, ApplicationState state)
+    static void BuildMenus(Transform ui, GameController controller)
     {
         UIPanelManager menus = Ui.Add<UIPanelManager>("Menus", ui);
         controller.menuPanelManager = menus;
