@@ -69,7 +69,7 @@ namespace UnityEngine
         internal override void DestroyNow()
         {
             if (destroyed || this is Transform) return;
-            if (this is Behaviour b) b.Teardown(gameObject.activeInHierarchy);
+            if (this is Behaviour b) b.Teardown();
             gameObject.components.Remove(this);
             destroyed = true;
         }
@@ -121,7 +121,7 @@ namespace UnityEngine
             if (!gameObject.activeInHierarchy) Engine.StopCoroutines(this, null);
         }
 
-        internal void Teardown(bool wasActive)
+        internal void Teardown()
         {
             if (enabledCalled) { enabledCalled = false; Engine.SendEvent(this, "OnDisable"); }
             Engine.StopCoroutines(this, null);

@@ -260,9 +260,8 @@ namespace UnityEngine
         {
             if (destroyed) return;
             foreach (Transform child in transform.children.ToArray()) child.gameObject.DestroyNow();
-            bool wasActive = activeInHierarchy;
             foreach (Component c in components.ToArray())
-                if (c is Behaviour b) b.Teardown(wasActive);
+                if (c is Behaviour b) b.Teardown();
             if (transform.parent != null) transform.parent.children.Remove(transform);
             foreach (Component c in components) c.destroyed = true;
             destroyed = true;
