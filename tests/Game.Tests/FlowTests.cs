@@ -6,8 +6,6 @@ using Xunit;
 /// <summary>From start to play, through the level the start builds and its commands.</summary>
 public class FlowTests
 {
-    const string Login = "{ \"refuse\": { } }";
-
     static void LogIn(Play play, string email, string password)
     {
         play.Do("press Login Button");
