@@ -269,7 +269,6 @@ public class UITextField : AutoSpriteControlBase
     {
         if (!PointerDown()) return false;
         PointerUp(true);
-        text = text ?? "";
         Content = text;
         Changed();
         return true;
