@@ -126,14 +126,14 @@ namespace UnityEngine
             for (int i = 0; i + 2 < tri.Length; i += 3)
             {
                 Vector3 a = m.MultiplyPoint3x4(v[tri[i]]), b = m.MultiplyPoint3x4(v[tri[i + 1]]), c = m.MultiplyPoint3x4(v[tri[i + 2]]);
-                float t = Triangle(ray, a, b, c);
+                float t = IntersectTriangle(ray, a, b, c);
                 if (t >= 0 && (best < 0 || t < best)) { best = t; normal = Vector3.Cross(b - a, c - a).normalized; }
             }
             return best;
         }
 
         /// <summary>Möller–Trumbore, both faces.</summary>
-        static float Triangle(Ray ray, Vector3 a, Vector3 b, Vector3 c)
+        static float IntersectTriangle(Ray ray, Vector3 a, Vector3 b, Vector3 c)
         {
             Vector3 e1 = b - a, e2 = c - a, p = Vector3.Cross(ray.direction, e2);
             float det = Vector3.Dot(e1, p);
